@@ -1,0 +1,101 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.Diagnostics;
+using System.Windows;
+
+namespace Smart_Switch
+{
+    [RunInstaller(true)]
+    public class ProjectInstaller : Installer
+    {
+        private IContainer components;
+
+        public ProjectInstaller()
+        {
+        }
+
+        public override void Install(IDictionary savedState)
+        {
+            base.Install(savedState);
+            try
+            {
+
+                String action = "";
+                string assemblypath = "";
+
+
+                if (Context.Parameters.Count > 0)
+                {
+                    foreach (string keys in Context.Parameters.Keys)
+                    {
+
+                        if (keys.ToLower().Equals("action"))
+                            action = Context.Parameters[keys];
+
+                        if (keys.ToLower().Equals("assemblypath"))
+                            assemblypath = Context.Parameters[keys];
+                    }
+                    assemblypath = assemblypath.Substring(0, assemblypath.LastIndexOf("\\"));
+                }
+
+                string arguments = assemblypath + "\\dfu-prog-usb-1.2.2\\atmel_usb_dfu.inf";
+
+                Process p = new Process
+                {
+                    StartInfo =
+                    {
+                        UseShellExecute = false,
+                        CreateNoWindow = true,
+                        RedirectStandardOutput = true,
+                        RedirectStandardError = true,
+
+                        FileName = "C:\\Windows\\Sysnative\\PnPutil.exe",
+                        Arguments = "-i -a \"" + arguments + "\"",
+                    }
+                };
+                p.Start();
+                p.WaitForExit();
+                p.Dispose();
+                        
+                
+            }
+            catch (Exception ex2)
+            {
+                MessageBox.Show(ex2.Message,"Error!");
+            }
+
+        }
+
+        public override void Rollback(IDictionary savedState)
+        {
+            base.Rollback(savedState);
+        }
+
+        public override void Commit(IDictionary savedState)
+        {
+            base.Commit(savedState);
+
+
+        }
+        public override void Uninstall(IDictionary savedState)
+        {
+            base.Uninstall(savedState);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            components = new Container();
+        }
+    }
+}
