@@ -310,6 +310,7 @@ namespace Smart_Switch
                 }
 
                 UpStatus.Stage = 0;
+                UpStatus.ERROR = false;
 
                 await Task.Delay(1000);
 

@@ -12,7 +12,6 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
-using SmartSwitch.Controls;
 using HelixToolkit.Wpf;
 using System.Windows.Media.Media3D;
 using System.Printing;
@@ -303,12 +302,12 @@ namespace Smart_Switch
 
                                 if ((DEVICE_PROPERTIES.HW_FAMILY_ID >= 32 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34) && i >= 2 && OUTPUTS_DATA[i].FUNCTION_ID_1 == 102 && MCONTROL_DATA[i - 2] != null)
                                 {
-                                    Array.Copy(MCONTROL_DATA[i - 2].EXTENDED_DATA_BYTES, 0, ddata, 4, MCONTROL_DATA[i - 2].EXTENDED_DATA_BYTES.Length);
+                                    Array.Copy(MCONTROL_DATA[i - 2].EXTENDED_DATA_BYTES, 0, ddata, 4, 8);
                                     MCONTROL_DATA[i - 2].IS_EXT_VALUE_CHANGED = false;
                                 }
                                 else if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 100 && i >= 6 && OUTPUTS_DATA[i].FUNCTION_ID_1 == 102 && MCONTROL_DATA[i - 6] != null)
                                 {
-                                    Array.Copy(MCONTROL_DATA[i - 6].EXTENDED_DATA_BYTES, 0, ddata, 4, MCONTROL_DATA[i - 6].EXTENDED_DATA_BYTES.Length);
+                                    Array.Copy(MCONTROL_DATA[i - 6].EXTENDED_DATA_BYTES, 0, ddata, 4, 8);
                                     MCONTROL_DATA[i - 6].IS_EXT_VALUE_CHANGED = false;
                                 }
                                 else
@@ -398,13 +397,11 @@ namespace Smart_Switch
                                 if (i >= 2 && (DEVICE_PROPERTIES.HW_FAMILY_ID >= 32 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34) && OUTPUTS_DATA[i].FUNCTION_ID_1 == 102 && MCONTROL_DATA[i - 2] != null)
                                 {
                                     Array.Copy(MCONTROL_DATA[i - 2].EXTENDED_DATA_BYTES, 8, ddata, 23, 6);
-                                    MCONTROL_DATA[i - 2].IS_VALUE_CHANGED = false;
                                     MCONTROL_DATA[i - 2].IS_EXT2_VALUE_CHANGED = false;
                                 }
                                 else if (i >= 6 && OUTPUTS_DATA[i].FUNCTION_ID_1 == 102 && MCONTROL_DATA[i - 6] != null)
                                 {
                                      Array.Copy(MCONTROL_DATA[i - 6].EXTENDED_DATA_BYTES, 8, ddata, 23, 6);
-                                    MCONTROL_DATA[i - 6].IS_VALUE_CHANGED = false;
                                     MCONTROL_DATA[i - 6].IS_EXT2_VALUE_CHANGED = false;
                                 }
                                 else
@@ -559,6 +556,7 @@ namespace Smart_Switch
                                 COMCONTROL_DATA.IS_EXT_VALUE_CHANGED = false;
                             }
                             catch { }
+                            break;
                         }
                         // Input Bank.
                         if (COMCONTROL_DATA != null && !COMCONTROL_DATA.IS_PART1_PROCESSED && COMCONTROL_DATA.IS_EXT_VALUE_CHANGED)

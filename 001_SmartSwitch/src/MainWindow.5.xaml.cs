@@ -2,13 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using SKGL;
 
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using System.Windows.Threading;
-using MahApps.Metro.IconPacks;
 using Microsoft.Win32;
 using SmartSwitch.Profile;
 

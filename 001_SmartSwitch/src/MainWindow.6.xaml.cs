@@ -15,29 +15,18 @@ using System.IO;
 using System.Resources;
 using System.Reflection;
 
-using Smart_Switch.Protocol;
-using Smart_Switch.ViewModel;
-using Smart_Switch.Preset;
-using Smart_Switch.ExtendedUI_VModels;
 
-using Smart_Switch.Utilities;
-using Smart_Switch.Reports;
 
-using Smart_Switch.EmbeddedHelpFile;
 
-using Smart_Switch.DataTemplate;
 using System.Media;
 
 
 using Microsoft.Win32.SafeHandles;
-using SmartSwitch.UI.Control;
 using System.Printing;
 
 using System.Windows.Xps.Packaging;
 
 //TRANSLATION
-using Ixtalio_UserInterface.Language;
-using Smart_Switch.Control;
 
 namespace Smart_Switch
 {
@@ -113,17 +102,17 @@ namespace Smart_Switch
                         eProfile.Name = saveDialog.FileName;
 
                         //GENERAL DATA
-                        eProfile.SetValue("Ixtalio_Profile", "VER", 3);
+                        eProfile.SetValue("Elcentral_Profile", "VER", 3);
 
-                        eProfile.SetValue("Ixtalio_Profile", "DATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
+                        eProfile.SetValue("Elcentral_Profile", "DATE", DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
 
-                        eProfile.SetValue("Ixtalio_Profile", "FIRMWARE", STATUS_DATA.FIRMWARE);
+                        eProfile.SetValue("Elcentral_Profile", "FIRMWARE", STATUS_DATA.FIRMWARE);
 
-                        eProfile.SetValue("Ixtalio_Profile", "UNIT_ID", STATUS_DATA.UNIT_FRIENDLY_NAME);
+                        eProfile.SetValue("Elcentral_Profile", "UNIT_ID", STATUS_DATA.UNIT_FRIENDLY_NAME);
 
-                        eProfile.SetValue("Ixtalio_Profile", "HW_FAMILY", DEVICE_PROPERTIES.HW_FAMILY_ID);
+                        eProfile.SetValue("Elcentral_Profile", "HW_FAMILY", DEVICE_PROPERTIES.HW_FAMILY_ID);
 
-                        eProfile.SetValue("Ixtalio_Profile", "GUI_VER", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(3) );
+                        eProfile.SetValue("Elcentral_Profile", "GUI_VER", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(3) );
 
                         await Task.Delay(50);
                         profileController.SetProgress(2);
@@ -197,13 +186,13 @@ namespace Smart_Switch
                         //GLOBAL LOAD LIMITER VOLTAGE LIMITS
                         if ( DEVICE_PROPERTIES.HW_FAMILY_ID > 150 || DEVICE_PROPERTIES.HW_FAMILY_ID == 23 )
                         {
-                            eProfile.SetValue("Global_V_Limit", "MIN", STATUS_DATA.MIN_VOLTAGE_24V);
-                            eProfile.SetValue("Global_V_Limit", "MAX", STATUS_DATA.MAX_VOLTAGE_24V);
+                            eProfile.SetValue("Global_V_Limit", "Min", STATUS_DATA.MIN_VOLTAGE_24V);
+                            eProfile.SetValue("Global_V_Limit", "Max", STATUS_DATA.MAX_VOLTAGE_24V);
                         }
                         else
                         {
-                            eProfile.SetValue("Global_V_Limit", "MIN", STATUS_DATA.MIN_VOLTAGE_12V);
-                            eProfile.SetValue("Global_V_Limit", "MAX", STATUS_DATA.MAX_VOLTAGE_12V);
+                            eProfile.SetValue("Global_V_Limit", "Min", STATUS_DATA.MIN_VOLTAGE_12V);
+                            eProfile.SetValue("Global_V_Limit", "Max", STATUS_DATA.MAX_VOLTAGE_12V);
                         }
 
                         await Task.Delay(50);
@@ -453,7 +442,9 @@ namespace Smart_Switch
                                 eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_LSEN_SRC", SENSOR_MODULE_DATA.DIG_LSEN_SELINDEX[i]);
                                 eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_TRIG_LSEN_MIN", SENSOR_MODULE_DATA.DIG_TRIG_LSEN_MIN[i]);
                                 eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_TRIG_LSEN_MAX", SENSOR_MODULE_DATA.DIG_TRIG_LSEN_MAX[i]);
+                                eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_A_AXIS_SRC", SENSOR_MODULE_DATA.DIG_A_AXIS_SELINDEX[i]);
                                 eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_TRIG_ANGLE_MIN", SENSOR_MODULE_DATA.DIG_TRIG_ANGLE_MIN[i]);
+                                eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_TRIG_ANGLE_MAX", SENSOR_MODULE_DATA.DIG_TRIG_ANGLE_MAX[i]);
                                 eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_HUM_SEN_SRC", SENSOR_MODULE_DATA.DIG_HUM_SEN_SELINDEX[i]);
                                 eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_TRIG_HUM_MIN", SENSOR_MODULE_DATA.DIG_TRIG_HUM_MIN[i]);
                                 eProfile.SetValue(string.Format("SENSOR_{0}", i + 1), "DIG_TRIG_HUM_MAX", SENSOR_MODULE_DATA.DIG_TRIG_HUM_MAX[i]);

@@ -1,13 +1,7 @@
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
-using Smart_Switch.Bootloader_Interfaces;
-using Smart_Switch.DeviceData;
-using Smart_Switch.DynCtrl;
-using Smart_Switch.Network_Interface;
 using Smart_Switch.Print_Doc;
-using Smart_Switch.Update_Interfaces;
-using Smart_Switch.Windows;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -15,11 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static clStandardLists;
-using Smart_Switch.Windows.ControlPanel;
+using static SignalsMonitor.clStandardLists;
 using Smart_Switch.UserControls;
-using Smart_Switch.DeviceData.Containers;
-using Smart_Switch.Profile;
 
 namespace Smart_Switch
 {
@@ -280,7 +271,7 @@ namespace Smart_Switch
                 title = (string)this.FindResource("msgTitle33");
 
                 result = await DialogManager.ShowMessageAsync(this, title, message, MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary, dialogConfig);
-                if (result == MessageDialogResult.Canceled)
+                if (result == MessageDialogResult.Canceled || result == MessageDialogResult.FirstAuxiliary)
                     return;
                 else if (result == MessageDialogResult.Affirmative)
                 {

@@ -354,7 +354,10 @@ namespace Smart_Switch
                                     }
                                     for(byte i =0; i<ib.Length; i++)
                                     {
-                                        TEMPCONTROL_DATA.SET_PARAMETERS(i, sb[i], sb[i + 9], ib[i]);
+                                        if (i <= 8)
+                                            TEMPCONTROL_DATA.SET_PARAMETERS(i, sb[i], sb[i + 9], ib[i]);
+                                        else
+                                            TEMPCONTROL_DATA.SET_PARAMETERS(i, sb[i + 9], sb[i + 21], ib[i]);
                                     }
                                 }
                                 await TaskEx.Delay(100);

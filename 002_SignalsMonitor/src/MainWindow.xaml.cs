@@ -1,6 +1,6 @@
 using ControlzEx.Theming;
 using MahApps.Metro.Controls;
-using Smart_Switch.Profile;
+using SmartSwitch.Profile;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -68,7 +68,7 @@ namespace UpdateProcessor
         private static void UpdateingVersion()
         {
              System.Version latestVersion = null;
-            string updateUrl = "https://updates.example/production/update.xml";
+            string updateUrl = System.Configuration.ConfigurationManager.AppSettings["UpdateUrl"] ?? "https://updates.example/production/update.xml";
             string xmlurl;
             XmlTextReader reader = null;
             xmlurl = updateUrl;

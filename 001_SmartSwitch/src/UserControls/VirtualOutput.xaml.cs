@@ -1,4 +1,3 @@
-using Smart_Switch.Models;
 using System.Windows;
 using System.Windows.Controls;
 

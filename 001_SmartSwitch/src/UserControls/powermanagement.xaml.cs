@@ -1,6 +1,4 @@
 using System.Windows.Controls;
-using SmartSwitch;
-using static SmartSwitch.Helper;
 using System.Windows;
 
 namespace Smart_Switch.UserControls

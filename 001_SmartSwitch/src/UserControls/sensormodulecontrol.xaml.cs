@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Globalization;
-using SmartSwitch;
-using static SmartSwitch.Helper;
 
 namespace Smart_Switch.UserControls
 {
