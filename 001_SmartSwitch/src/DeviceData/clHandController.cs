@@ -21,10 +21,10 @@ namespace Smart_Switch
         public clHandController(MainWindow parent) : base(parent)
         {
             store[BR_LEVEL] = 30;
-            functions = new Bytes(15, (i, v) => Edit(FUNCTION + i, v));
-            leds = new Bytes(8, (i, v) => Edit(LEDS + i, v));
-            colors = new Bytes(15, (i, v) => Edit(COLOR + i, v));
-            colors2 = new Bytes(15, (i, v) => Edit(COLOR2 + i, v));
+            functions = new Bytes(15, 256, (i, v) => Edit(FUNCTION + i, v));
+            leds = new Bytes(8, 256, (i, v) => Edit(LEDS + i, v));
+            colors = new Bytes(15, 256, (i, v) => Edit(COLOR + i, v));
+            colors2 = new Bytes(15, 256, (i, v) => Edit(COLOR2 + i, v));
         }
 
         public bool IS_VALUE_CHANGED { get; set; }
@@ -211,7 +211,7 @@ namespace Smart_Switch
 
         private void Flush()
         {
-            if (!trickleDown || !(pendingGeneral || pendingExt || pendingFunctions))
+            if (!trickleDown || !(pendingGeneral || pendingExt))
             {
                 return;
             }
@@ -227,25 +227,27 @@ namespace Smart_Switch
         }
 
         /// <summary>
-        /// A fixed-length byte collection: an element write that really changes it is passed on;
-        /// Show sets an element from the store without passing it on.
+        /// A fixed-length byte collection: values at or above the limit become 0; an element write that really
+        /// changes it is passed on; Show sets an element from the store without passing it on.
         /// </summary>
         private sealed class Bytes : ObservableCollection<byte>
         {
+            private readonly int limit;
             private readonly Action<int, byte> changed;
 
-            public Bytes(int count, Action<int, byte> changed) : base(new byte[count])
+            public Bytes(int count, int limit, Action<int, byte> changed) : base(new byte[count])
             {
+                this.limit = limit;
                 this.changed = changed;
             }
 
             protected override void SetItem(int index, byte item)
             {
                 byte old = this[index];
-                base.SetItem(index, item);
-                if (item != old)
+                base.SetItem(index, item < limit ? item : (byte)0);
+                if (this[index] != old)
                 {
-                    changed(index, item);
+                    changed(index, this[index]);
                 }
             }
 
