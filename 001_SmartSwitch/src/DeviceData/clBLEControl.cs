@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -183,32 +182,6 @@ namespace Smart_Switch
             if (rebuild)
             {
                 parent?.update_BT_button_list_on_childs();
-            }
-        }
-
-        /// <summary>
-        /// A fixed-length byte collection: values at or above the limit become 0; an element write that really
-        /// changes it is passed on.
-        /// </summary>
-        private sealed class Bytes : ObservableCollection<byte>
-        {
-            private readonly int limit;
-            private readonly Action<int, byte> changed;
-
-            public Bytes(int count, int limit, Action<int, byte> changed) : base(new byte[count])
-            {
-                this.limit = limit;
-                this.changed = changed;
-            }
-
-            protected override void SetItem(int index, byte item)
-            {
-                byte old = this[index];
-                base.SetItem(index, item < limit ? item : (byte)0);
-                if (this[index] != old)
-                {
-                    changed(index, this[index]);
-                }
             }
         }
     }

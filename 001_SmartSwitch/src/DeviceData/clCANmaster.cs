@@ -1,5 +1,3 @@
-using System;
-
 namespace Smart_Switch
 {
     /// <summary>
@@ -21,9 +19,7 @@ namespace Smart_Switch
             get { return (byte[])signalsData.Clone(); }
             set
             {
-                byte[] bytes = new byte[4];
-                Array.Copy(value, bytes, Math.Min(4, value.Length));
-                signalsData = bytes;
+                signalsData = Fit(value, 4);
                 OnPropertyChanged();
             }
         }

@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using SignalsMonitor;
 
@@ -107,9 +105,7 @@ namespace Smart_Switch
 
         private void SetBank(ref byte[] field, byte[] value, [CallerMemberName] string name = null)
         {
-            byte[] bytes = new byte[BANK_SIZE];
-            Array.Copy(value, bytes, Math.Min(BANK_SIZE, value.Length));
-            if (!bytes.SequenceEqual(field) && Set(ref field, bytes, name))
+            if (SetBytes(ref field, value, BANK_SIZE, name))
             {
                 IS_EXT_VALUE_CHANGED = true;
             }

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace Smart_Switch
@@ -55,6 +58,60 @@ namespace Smart_Switch
             }
             parent?.triggerChange(this);
             return true;
+        }
+
+        /// <summary>
+        /// A copy of value cut or padded with 0 to length bytes.
+        /// </summary>
+        protected static byte[] Fit(byte[] value, int length)
+        {
+            byte[] bytes = new byte[length];
+            Array.Copy(value, bytes, Math.Min(length, value.Length));
+            return bytes;
+        }
+
+        /// <summary>
+        /// A raw fixed-length store: keeps value fitted to length bytes when its content differs and notifies;
+        /// returns true when the user made the change (as Set).
+        /// </summary>
+        protected bool SetBytes(ref byte[] field, byte[] value, int length, [CallerMemberName] string name = null)
+        {
+            byte[] bytes = Fit(value, length);
+            return !bytes.SequenceEqual(field) && Set(ref field, bytes, name);
+        }
+
+        /// <summary>
+        /// A fixed-length byte collection: values at or above the limit become 0; an element write that really
+        /// changes it is passed on; Show sets an element (from the store behind it) without passing it on.
+        /// </summary>
+        protected sealed class Bytes : ObservableCollection<byte>
+        {
+            private readonly int limit;
+            private readonly Action<int, byte> changed;
+
+            public Bytes(int count, int limit, Action<int, byte> changed) : base(new byte[count])
+            {
+                this.limit = limit;
+                this.changed = changed;
+            }
+
+            protected override void SetItem(int index, byte item)
+            {
+                byte old = this[index];
+                base.SetItem(index, item < limit ? item : (byte)0);
+                if (this[index] != old)
+                {
+                    changed(index, this[index]);
+                }
+            }
+
+            public void Show(int index, byte item)
+            {
+                if (this[index] != item)
+                {
+                    base.SetItem(index, item);
+                }
+            }
         }
     }
 }

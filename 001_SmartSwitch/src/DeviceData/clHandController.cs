@@ -225,39 +225,5 @@ namespace Smart_Switch
                 parent?.update_HC_button_list_on_childs();
             }
         }
-
-        /// <summary>
-        /// A fixed-length byte collection: values at or above the limit become 0; an element write that really
-        /// changes it is passed on; Show sets an element from the store without passing it on.
-        /// </summary>
-        private sealed class Bytes : ObservableCollection<byte>
-        {
-            private readonly int limit;
-            private readonly Action<int, byte> changed;
-
-            public Bytes(int count, int limit, Action<int, byte> changed) : base(new byte[count])
-            {
-                this.limit = limit;
-                this.changed = changed;
-            }
-
-            protected override void SetItem(int index, byte item)
-            {
-                byte old = this[index];
-                base.SetItem(index, item < limit ? item : (byte)0);
-                if (this[index] != old)
-                {
-                    changed(index, this[index]);
-                }
-            }
-
-            public void Show(int index, byte item)
-            {
-                if (this[index] != item)
-                {
-                    base.SetItem(index, item);
-                }
-            }
-        }
     }
 }

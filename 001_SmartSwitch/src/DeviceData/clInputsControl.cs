@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using SignalsMonitor;
 
 namespace Smart_Switch
@@ -44,9 +42,7 @@ namespace Smart_Switch
             get { return (byte[])inputDataBytes.Clone(); }
             set
             {
-                byte[] bytes = new byte[INPUT_SIZE];
-                Array.Copy(value, bytes, Math.Min(INPUT_SIZE, value.Length));
-                if (!bytes.SequenceEqual(inputDataBytes) && Set(ref inputDataBytes, bytes))
+                if (SetBytes(ref inputDataBytes, value, INPUT_SIZE))
                 {
                     IS_VALUE_CHANGED = true;
                 }

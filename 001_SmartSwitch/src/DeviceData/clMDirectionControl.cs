@@ -1,7 +1,4 @@
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using SignalsMonitor;
 
 namespace Smart_Switch
 {
@@ -9,233 +6,51 @@ namespace Smart_Switch
     /// A motor-control unit: MCONTROL_DATA[0/1] (ids 7, 8) stand in for outputs 7/8 (or 3/4) set to MOTOR_CONTROL;
     /// id 1 is MOTORCONTROL_DATA. No caller reads the id back.
     /// </summary>
-    public class clMDirectionControl : clDataBase
+    public class clMDirectionControl : clOutputBase
     {
-        private byte _exInput1, _exInput2, _inverted, _slowFuse, _slowFuseSize, _slowFuseDuration;
-        private uint _timer10, _timer20;
-        private int _fuseSize;
-        private string _outputLoad;
-        private byte[] _outputsStatus = new byte[2];
-        private clStandardLists.dev_properties _devProperties;
-        private ObservableCollection<clStandardLists.hcButtonsList> _hcButtonsList, _btButtonsList, _can22chIuList;
-
-        // EXTENDED_DATA_BYTES, 14 bytes laid out as clOutput's (the views below are windows on it):
-        // [0..1] LED on/off, [2..4] BT, [5..7] HC (packet 21); [8..10] CAN_IU, [11..13] IB (packet 23).
-        private readonly byte[] _ext = new byte[14];
-        private readonly List<KeyValuePair<int, ObservableCollection<byte>>> _views = new List<KeyValuePair<int, ObservableCollection<byte>>>();
-        private bool _refreshing;
-
         public clMDirectionControl(MainWindow parent, int id) : base(parent)
         {
-            EXTENDED_DATA_LED = View(0, 2);
-            EXTENDED_DATA_BT = View(2, 3);
-            EXTENDED_DATA_HC = View(5, 3);
-            EXTENDED_DATA_CAN_IU = View(8, 3);
-            EXTENDED_DATA_IB = View(11, 3);
-            PWM_CONFIG_DATA.CollectionChanged += (s, e) =>
+            PWM_CONFIG_DATA = new Bytes(10, 256, (i, v) =>
             {
-                if (e.Action == NotifyCollectionChangedAction.Replace && !Equals(e.OldItems[0], e.NewItems[0]) && UserEdit())
+                if (UserEdit())
                 {
                     IS_VALUE_CHANGED = true;
                 }
-            };
-        }
-
-        public bool IS_VALUE_CHANGED { get; set; }
-        public bool IS_EXT_VALUE_CHANGED { get; set; }
-        public bool IS_EXT2_VALUE_CHANGED { get; set; }
-
-        public int FUSE_SIZE
-        {
-            get { return _fuseSize; }
-            set { if (Set(ref _fuseSize, value)) IS_VALUE_CHANGED = true; }
-        }
-
-        public byte EX_INPUT_1
-        {
-            get { return _exInput1; }
-            set { if (Set(ref _exInput1, value)) IS_VALUE_CHANGED = true; }
-        }
-
-        public byte EX_INPUT_2
-        {
-            get { return _exInput2; }
-            set { if (Set(ref _exInput2, value)) IS_VALUE_CHANGED = true; }
+            });
         }
 
         /// <summary>
-        /// Bit 0: input 1 inverted, bit 1: input 2 inverted (as on the output it shares the byte with; bit 2 is
-        /// the output's input 3), bit 3: input 1 toggles. The other bits are kept as they come.
+        /// Bit 3 of INVERTED_BYTE: input 1 toggles. Bits 0, 1 are IN1_INVERTED, IN2_INVERTED (as on the output it
+        /// shares the byte with; bit 2 is the output's input 3).
         /// </summary>
-        public byte INVERTED_BYTE
-        {
-            get { return _inverted; }
-            set
-            {
-                if (Set(ref _inverted, value)) IS_VALUE_CHANGED = true;
-                OnPropertyChanged(nameof(IN1_INVERTED));
-                OnPropertyChanged(nameof(IN2_INVERTED));
-                OnPropertyChanged(nameof(IN1_TOGGLE));
-            }
-        }
-
-        public bool IN1_INVERTED
-        {
-            get { return (INVERTED_BYTE & 0x01) != 0; }
-            set { INVERTED_BYTE = (byte)(value ? INVERTED_BYTE | 0x01 : INVERTED_BYTE & ~0x01); }
-        }
-
-        public bool IN2_INVERTED
-        {
-            get { return (INVERTED_BYTE & 0x02) != 0; }
-            set { INVERTED_BYTE = (byte)(value ? INVERTED_BYTE | 0x02 : INVERTED_BYTE & ~0x02); }
-        }
-
         public bool IN1_TOGGLE
         {
             get { return (INVERTED_BYTE & 0x08) != 0; }
             set { INVERTED_BYTE = (byte)(value ? INVERTED_BYTE | 0x08 : INVERTED_BYTE & ~0x08); }
         }
 
-        public uint TIMER_1_0
-        {
-            get { return _timer10; }
-            set { if (Set(ref _timer10, value)) IS_VALUE_CHANGED = true; }
-        }
-
-        public uint TIMER_2_0
-        {
-            get { return _timer20; }
-            set { if (Set(ref _timer20, value)) IS_VALUE_CHANGED = true; }
-        }
-
-        public byte SLOW_FUSE
-        {
-            get { return _slowFuse; }
-            set { if (Set(ref _slowFuse, value)) IS_VALUE_CHANGED = true; }
-        }
-
-        public byte SLOW_FUSE_SIZE
-        {
-            get { return _slowFuseSize; }
-            set { if (Set(ref _slowFuseSize, value)) IS_VALUE_CHANGED = true; }
-        }
-
-        public byte SLOW_FUSE_DURATION
-        {
-            get { return _slowFuseDuration; }
-            set { if (Set(ref _slowFuseDuration, value)) IS_VALUE_CHANGED = true; }
-        }
-
-        /// <summary>
-        /// A copy of the 14 extended bytes; setting copies the given bytes in (the length stays 14).
-        /// </summary>
-        public byte[] EXTENDED_DATA_BYTES
-        {
-            get { return (byte[])_ext.Clone(); }
-            set { WriteExt(0, value); }
-        }
-
-        public ObservableCollection<byte> EXTENDED_DATA_LED { get; }
-        public ObservableCollection<byte> EXTENDED_DATA_BT { get; }
-        public ObservableCollection<byte> EXTENDED_DATA_HC { get; }
-        public ObservableCollection<byte> EXTENDED_DATA_CAN_IU { get; }
-        public ObservableCollection<byte> EXTENDED_DATA_IB { get; }
-
         /// <summary>
         /// The 10 PWM settings of this unit (reply 0x4D, upload packet 27); a user edit flags IS_VALUE_CHANGED.
         /// </summary>
-        public ObservableCollection<byte> PWM_CONFIG_DATA { get; } = new ObservableCollection<byte>(new byte[10]);
+        public ObservableCollection<byte> PWM_CONFIG_DATA { get; }
 
-        public string OUTPUT_LOAD
+        protected override void RaiseDerived(string name)
         {
-            get { return _outputLoad; }
-            set { _outputLoad = value; OnPropertyChanged(); }
-        }
-
-        public byte[] OUTPUTS_STATUS
-        {
-            get { return _outputsStatus; }
-            set { _outputsStatus = value; OnPropertyChanged(); }
-        }
-
-        public clStandardLists.dev_properties DEV_PROPERTIES
-        {
-            get { return _devProperties; }
-            set { _devProperties = value; OnPropertyChanged(); }
-        }
-
-        public ObservableCollection<clStandardLists.hcButtonsList> HC_BUTTONS_LIST
-        {
-            get { return _hcButtonsList; }
-            set { _hcButtonsList = value; OnPropertyChanged(); }
-        }
-
-        public ObservableCollection<clStandardLists.hcButtonsList> BT_BUTTONS_LIST
-        {
-            get { return _btButtonsList; }
-            set { _btButtonsList = value; OnPropertyChanged(); }
-        }
-
-        public ObservableCollection<clStandardLists.hcButtonsList> CAN_22CH_IU_LIST
-        {
-            get { return _can22chIuList; }
-            set { _can22chIuList = value; OnPropertyChanged(); }
+            if (name == nameof(INVERTED_BYTE))
+            {
+                OnPropertyChanged(nameof(IN1_TOGGLE));
+            }
         }
 
         /// <summary>
-        /// A collection showing _ext[offset .. offset + count - 1]; an element written into it is written through.
+        /// EXTENDED_DATA_BYTES (laid out as clOutput's, in clOutputBase): a user edit flags IS_EXT_VALUE_CHANGED, plus
+        /// IS_EXT2_VALUE_CHANGED for bytes 8..13 (the 0xFE reply rewrites all 14 bytes of this unit unless
+        /// IS_EXT_VALUE_CHANGED is set).
         /// </summary>
-        private ObservableCollection<byte> View(int offset, int count)
+        protected override void ExtEdited(bool part1, bool part2)
         {
-            var view = new ObservableCollection<byte>(new byte[count]);
-            view.CollectionChanged += (s, e) =>
-            {
-                if (!_refreshing && e.Action == NotifyCollectionChangedAction.Replace)
-                {
-                    WriteExt(offset + e.NewStartingIndex, new[] { (byte)e.NewItems[0] });
-                }
-            };
-            _views.Add(new KeyValuePair<int, ObservableCollection<byte>>(offset, view));
-            return view;
-        }
-
-        /// <summary>
-        /// Copies data into _ext from offset on (as much as fits); on a real change refreshes the views,
-        /// notifies, and on a user edit flags IS_EXT_VALUE_CHANGED, plus IS_EXT2_VALUE_CHANGED for bytes 8..13
-        /// (the 0xFE reply rewrites all 14 bytes of this unit unless IS_EXT_VALUE_CHANGED is set).
-        /// </summary>
-        private void WriteExt(int offset, byte[] data)
-        {
-            bool changed = false, part2 = false;
-            for (int i = 0; i < data.Length && offset + i < _ext.Length; i++)
-            {
-                if (_ext[offset + i] != data[i])
-                {
-                    _ext[offset + i] = data[i];
-                    changed = true;
-                    part2 |= offset + i >= 8;
-                }
-            }
-            if (!changed)
-            {
-                return;
-            }
-            _refreshing = true;
-            foreach (var view in _views)
-            {
-                for (int i = 0; i < view.Value.Count; i++)
-                {
-                    if (view.Value[i] != _ext[view.Key + i]) view.Value[i] = _ext[view.Key + i];
-                }
-            }
-            _refreshing = false;
-            OnPropertyChanged(nameof(EXTENDED_DATA_BYTES));
-            if (UserEdit())
-            {
-                IS_EXT_VALUE_CHANGED = true;
-                IS_EXT2_VALUE_CHANGED |= part2;
-            }
+            IS_EXT_VALUE_CHANGED = true;
+            IS_EXT2_VALUE_CHANGED |= part2;
         }
     }
 }

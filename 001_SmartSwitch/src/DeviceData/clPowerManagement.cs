@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using SignalsMonitor;
 
 namespace Smart_Switch
@@ -39,9 +37,7 @@ namespace Smart_Switch
             get { return (byte[])pmDataBytes.Clone(); }
             set
             {
-                byte[] bytes = new byte[PM_SIZE];
-                Array.Copy(value, bytes, Math.Min(PM_SIZE, value.Length));
-                if (!bytes.SequenceEqual(pmDataBytes) && Set(ref pmDataBytes, bytes))
+                if (SetBytes(ref pmDataBytes, value, PM_SIZE))
                 {
                     IS_VALUE_CHANGED = true;
                 }

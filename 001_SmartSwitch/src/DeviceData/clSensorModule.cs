@@ -175,13 +175,6 @@ namespace Smart_Switch
             return new ObservableCollection<T>(new T[SENSOR_COUNT]);
         }
 
-        private static byte[] Fit(byte[] value, int length)
-        {
-            byte[] bytes = new byte[length];
-            Array.Copy(value, bytes, Math.Min(length, value.Length));
-            return bytes;
-        }
-
         private void SetSync(ref byte[] field, byte[] value, [CallerMemberName] string name = null)
         {
             field = Fit(value, SYNC_SIZE);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using SignalsMonitor;
 
 namespace Smart_Switch
@@ -20,8 +19,7 @@ namespace Smart_Switch
         // 12 extended bytes (the views below are windows on them): [0..5] = EXTENDED_DATA_BYTES = BT[0..2], HC[0..2]
         // (packet 31/1, IS_VALUE_CHANGED); [6..11] = EXTENDED_DATA_BYTES_P2 = CAN_IU[0..2], IB[0..2] (31/2, IS_EXT_VALUE_CHANGED).
         private readonly byte[] _ext = new byte[12];
-        private readonly List<KeyValuePair<int, ObservableCollection<byte>>> _views = new List<KeyValuePair<int, ObservableCollection<byte>>>();
-        private bool _refreshing;
+        private readonly List<KeyValuePair<int, Bytes>> _views = new List<KeyValuePair<int, Bytes>>();
 
         public clVirtualOutput(MainWindow parent, byte id) : base(parent)
         {
@@ -171,17 +169,10 @@ namespace Smart_Switch
         /// <summary>
         /// A collection showing _ext[offset .. offset + count - 1]; an element written into it is written through.
         /// </summary>
-        private ObservableCollection<byte> View(int offset, int count)
+        private Bytes View(int offset, int count)
         {
-            var view = new ObservableCollection<byte>(new byte[count]);
-            view.CollectionChanged += (s, e) =>
-            {
-                if (!_refreshing && e.Action == NotifyCollectionChangedAction.Replace)
-                {
-                    WriteExt(offset + e.NewStartingIndex, new[] { (byte)e.NewItems[0] }, 1);
-                }
-            };
-            _views.Add(new KeyValuePair<int, ObservableCollection<byte>>(offset, view));
+            var view = new Bytes(count, 256, (i, v) => WriteExt(offset + i, new[] { v }, 1));
+            _views.Add(new KeyValuePair<int, Bytes>(offset, view));
             return view;
         }
 
@@ -205,15 +196,13 @@ namespace Smart_Switch
             {
                 return;
             }
-            _refreshing = true;
             foreach (var view in _views)
             {
                 for (int i = 0; i < view.Value.Count; i++)
                 {
-                    if (view.Value[i] != _ext[view.Key + i]) view.Value[i] = _ext[view.Key + i];
+                    view.Value.Show(i, _ext[view.Key + i]);
                 }
             }
-            _refreshing = false;
             if (part1) OnPropertyChanged(nameof(EXTENDED_DATA_BYTES));
             if (part2) OnPropertyChanged(nameof(EXTENDED_DATA_BYTES_P2));
             if (UserEdit())
