@@ -276,10 +276,10 @@ namespace Smart_Switch
                             SENSOR_IO_DATA.TEMPERATURE_DATA[2] = BitConverter.ToInt16(buffer, 9);
                             SENSOR_IO_DATA.TEMPERATURE_DATA[3] = BitConverter.ToInt16(buffer, 12);
 
+                            SENSOR_IO_CONTROL.setRotation((short)(BitConverter.ToInt16(buffer, 14) - SENSOR_IO_DATA.ACC_DEGS_DATA[0]));
                             SENSOR_IO_DATA.ACC_DEGS_DATA[0] = BitConverter.ToInt16(buffer, 14);
                             SENSOR_IO_DATA.ACC_DEGS_DATA[1] = BitConverter.ToInt16(buffer, 16);
                             SENSOR_IO_DATA.ACC_DEGS_DATA[2] = BitConverter.ToInt16(buffer, 18);
-                            SENSOR_IO_CONTROL.setRotation(BitConverter.ToInt16(buffer, 14));
 
                             SENSOR_IO_DATA.EXT_INPUTS_DATA[0] = BitConverter.ToUInt16(buffer, 21);
                             SENSOR_IO_DATA.EXT_INPUTS_DATA[1] = BitConverter.ToUInt16(buffer, 23);

@@ -184,7 +184,7 @@ namespace Smart_Switch
                         profileController.SetProgress(4);
 
                         //GLOBAL LOAD LIMITER VOLTAGE LIMITS
-                        if ( DEVICE_PROPERTIES.HW_FAMILY_ID > 150 || DEVICE_PROPERTIES.HW_FAMILY_ID == 23 )
+                        if ( DEVICE_PROPERTIES.HW_FAMILY_ID > 150 )
                         {
                             eProfile.SetValue("Global_V_Limit", "Min", STATUS_DATA.MIN_VOLTAGE_24V);
                             eProfile.SetValue("Global_V_Limit", "Max", STATUS_DATA.MAX_VOLTAGE_24V);
@@ -483,6 +483,7 @@ namespace Smart_Switch
                         //USER ENTRIES
                         try
                         {
+                            userNotesFile.SetValue("notes", String.Format("{0}:{1}", parentTabIndex, childTabIndex[parentTabIndex]), STATUS_PAGE.tbNotes.Text);
                             String userText = userNotesFile.GetValue("notes", "0:0", "");
                             eProfile.SetValue("notes","0:0", userText);
 

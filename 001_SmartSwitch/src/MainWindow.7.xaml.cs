@@ -343,6 +343,7 @@ namespace Smart_Switch
                         profileController.SetProgress(1);
                         try
                         {
+                            this.userNotesFile.SetValue("notes", $"{parentTabIndex}:{childTabIndex[(int)parentTabIndex]}", STATUS_PAGE.tbNotes.Text);
                             string value;
                             // main tab
                             value = this.userNotesFile.GetValue("notes", "0:0", "");

@@ -212,7 +212,7 @@ namespace Smart_Switch
             };
             MessageDialogResult result = await this.ShowMessageAsync((string)TryFindResource("msgTitle34"), (string)TryFindResource("msgContent34"),
                 MessageDialogStyle.AffirmativeAndNegativeAndSingleAuxiliary, settings);
-            if (result == MessageDialogResult.Affirmative && UpStatus.Stage == -1)
+            if (result == MessageDialogResult.Affirmative && btnUpload.IsEnabled && OpStatus.Stage == -1 && UpStatus.Stage == -1)
             {
                 closeAfterProcessing = true;
                 uploadNow();
@@ -276,7 +276,7 @@ namespace Smart_Switch
 
         private void btnDebugTerminal_Click(object sender, RoutedEventArgs e)
         {
-            new DebugTerminal(this, dict).Show();
+            new DebugTerminal(this, dict) { Owner = this }.Show();
         }
     }
 }

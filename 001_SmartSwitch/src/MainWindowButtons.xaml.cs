@@ -546,6 +546,7 @@ namespace Smart_Switch
                                 profileController = null;
 
                                 userNotesFile.Name = openDialog.FileName;
+                                STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", String.Format("{0}:{1}", parentTabIndex, childTabIndex[parentTabIndex]), "");
                                 STATUS_DATA.ACTIVE_PROFILE_NAME = System.IO.Path.GetFileName(openDialog.FileName);
                             }
                             catch (Exception ex)

@@ -72,7 +72,7 @@ namespace Smart_Switch
         public string BLE_NAME
         {
             get { return bleName; }
-            set { IS_VALUE_CHANGED |= Set(ref bleName, Clean(value, 8)); }
+            set { IS_VALUE_CHANGED |= Set(ref bleName, FitText(value, 8)); }
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Smart_Switch
         public string BLE_PASS
         {
             get { return blePass; }
-            set { IS_VALUE_CHANGED |= Set(ref blePass, Clean(value, 6)); }
+            set { IS_VALUE_CHANGED |= Set(ref blePass, FitText(value, 6)); }
         }
 
         public string BLE_MAC
@@ -151,12 +151,6 @@ namespace Smart_Switch
                 controlVisibility = value;
                 OnPropertyChanged();
             }
-        }
-
-        private static string Clean(string value, int length)
-        {
-            value = (value ?? "").Replace("\0", "");
-            return value.Length > length ? value.Substring(0, length) : value;
         }
 
         private void ButtonsEdited(bool symbol)

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text;
 
 namespace Smart_Switch
 {
@@ -68,6 +69,19 @@ namespace Smart_Switch
             byte[] bytes = new byte[length];
             Array.Copy(value, bytes, Math.Min(length, value.Length));
             return bytes;
+        }
+
+        /// <summary>
+        /// value without '\0', cut to at most length UTF-8 bytes (the room the upload frame gives it).
+        /// </summary>
+        protected static string FitText(string value, int length)
+        {
+            string text = (value ?? "").Replace("\0", "");
+            while (Encoding.UTF8.GetByteCount(text) > length)
+            {
+                text = text.Substring(0, text.Length - 1);
+            }
+            return text;
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System.Text;
 using System.Windows;
 
 namespace Smart_Switch
@@ -58,12 +57,7 @@ namespace Smart_Switch
             get { return _friendlyName; }
             set
             {
-                string name = (value ?? "").Replace("\0", "");
-                while (Encoding.UTF8.GetByteCount(name) > 16)
-                {
-                    name = name.Substring(0, name.Length - 1);
-                }
-                if (Set(ref _friendlyName, name)) IS_EXT_VALUE_CHANGED = true;
+                if (Set(ref _friendlyName, FitText(value, 16))) IS_EXT_VALUE_CHANGED = true;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -10,8 +11,8 @@ namespace Smart_Switch
 {
     /// <summary>
     /// Sensor module: 12 sensors (3 expansion modules × 4), uploaded as three `$3` 39 data sets.
-    /// The data sets are the store; the per-sensor collections are their decoded view, and an element write
-    /// re-encodes that sensor's bytes.
+    /// The data sets are the store; the per-sensor collections are their decoded view, and an element write that
+    /// changes a value re-encodes that field's bytes.
     /// </summary>
     public class clSensorModule : clDataBase
     {
@@ -200,17 +201,16 @@ namespace Smart_Switch
 
         private void SensorChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (decoding || e.Action != NotifyCollectionChangedAction.Replace)
+            if (decoding || e.Action != NotifyCollectionChangedAction.Replace || Equals(e.OldItems[0], e.NewItems[0]))
             {
                 return;
             }
             int sensor = e.NewStartingIndex;
             byte[] set = dataSets[sensor / SENSORS_PER_SET];
-            byte[] bytes = Encode(sensor);
-            int offset = (sensor % SENSORS_PER_SET) * SENSOR_SIZE;
-            if (!bytes.SequenceEqual(set.Skip(offset).Take(SENSOR_SIZE)))
+            byte[] before = (byte[])set.Clone();
+            Encode(sensor, (IList)sender, set, (sensor % SENSORS_PER_SET) * SENSOR_SIZE);
+            if (!set.SequenceEqual(before))
             {
-                bytes.CopyTo(set, offset);
                 DataSetChanged(sensor / SENSORS_PER_SET);
             }
         }
@@ -224,44 +224,61 @@ namespace Smart_Switch
             }
         }
 
-        private byte[] Encode(int s)
+        /// <summary>
+        /// Writes the changed field of sensor s into its bytes b[o..o+6]; a change of mode or type also writes the
+        /// source, min and max of the type then selected. Bits and types the typed members do not model keep their bytes.
+        /// </summary>
+        private void Encode(int s, IList field, byte[] b, int o)
         {
-            byte[] b = new byte[SENSOR_SIZE];
-            int min = 0, max = 0;
-            b[0] = (byte)((RAD_ANALOG_ARRAY[s] ? 1 : 0) | (RAD_DIGITAL_ARRAY[s] ? 2 : 0));
-            if (RAD_ANALOG_ARRAY[s])
+            bool mode = field == RAD_ANALOG_ARRAY || field == RAD_DIGITAL_ARRAY;
+            if (mode)
             {
-                b[1] = AIN_SENSORS_SELINDEX[s];
-                if (b[1] == 0)
-                {
-                    b[2] = AIN_VOLT_SELINDEX[s];
-                    min = (int)Math.Round(AIN_TRIG_VOLT_MIN[s] * 100);
-                    max = (int)Math.Round(AIN_TRIG_VOLT_MAX[s] * 100);
-                }
-                else if (b[1] == 1)
-                {
-                    b[2] = AIN_CURR_SELINDEX[s];
-                    min = (int)Math.Round(AIN_TRIG_CURR_MIN[s] * 100);
-                    max = (int)Math.Round(AIN_TRIG_CURR_MAX[s] * 100);
-                }
+                b[o] = (byte)(b[o] & ~3 | (RAD_ANALOG_ARRAY[s] ? 1 : 0) | (RAD_DIGITAL_ARRAY[s] ? 2 : 0));
             }
-            else if (RAD_DIGITAL_ARRAY[s])
+            bool analog = (b[o] & 1) != 0, digital = !analog && (b[o] & 2) != 0;
+            IList type = analog ? AIN_SENSORS_SELINDEX : digital ? DIG_SENSORS_SELINDEX : null;
+            bool selected = type != null && (mode || field == type);
+            if (selected)
             {
-                b[1] = DIG_SENSORS_SELINDEX[s];
-                switch (b[1])
-                {
-                    case 1: b[2] = DIG_TEMP_SELINDEX[s]; min = DIG_TRIG_TEMP_MIN[s]; max = DIG_TRIG_TEMP_MAX[s]; break;
-                    case 2: b[2] = DIG_LSEN_SELINDEX[s]; min = DIG_TRIG_LSEN_MIN[s]; max = DIG_TRIG_LSEN_MAX[s]; break;
-                    case 3: b[2] = DIG_A_AXIS_SELINDEX[s]; min = DIG_TRIG_ANGLE_MIN[s]; max = DIG_TRIG_ANGLE_MAX[s]; break;
-                    case 4: b[2] = DIG_HUM_SEN_SELINDEX[s]; min = DIG_TRIG_HUM_MIN[s]; max = DIG_TRIG_HUM_MAX[s]; break;
-                    case 5: b[2] = DIG_VOC_SELINDEX[s]; min = DIG_TRIG_VOC_MIN[s]; max = DIG_TRIG_VOC_MAX[s]; break;
-                }
+                b[o + 1] = (byte)type[s];
             }
-            b[3] = (byte)min;
-            b[4] = (byte)(min >> 8);
-            b[5] = (byte)max;
-            b[6] = (byte)(max >> 8);
-            return b;
+            IList[] group = Group(analog, digital, b[o + 1]);
+            if (group == null)
+            {
+                return;
+            }
+            if (selected || field == group[0]) b[o + 2] = (byte)group[0][s];
+            if (selected || field == group[1]) Put(b, o + 3, group[1][s]);
+            if (selected || field == group[2]) Put(b, o + 5, group[2][s]);
+        }
+
+        /// <summary>
+        /// The source, min and max collections of a sensor type, or null for a type they do not model.
+        /// </summary>
+        private IList[] Group(bool analog, bool digital, byte type)
+        {
+            if (analog)
+            {
+                return type == 0 ? new IList[] { AIN_VOLT_SELINDEX, AIN_TRIG_VOLT_MIN, AIN_TRIG_VOLT_MAX }
+                    : type == 1 ? new IList[] { AIN_CURR_SELINDEX, AIN_TRIG_CURR_MIN, AIN_TRIG_CURR_MAX } : null;
+            }
+            switch (digital ? type : 0)
+            {
+                case 1: return new IList[] { DIG_TEMP_SELINDEX, DIG_TRIG_TEMP_MIN, DIG_TRIG_TEMP_MAX };
+                case 2: return new IList[] { DIG_LSEN_SELINDEX, DIG_TRIG_LSEN_MIN, DIG_TRIG_LSEN_MAX };
+                case 3: return new IList[] { DIG_A_AXIS_SELINDEX, DIG_TRIG_ANGLE_MIN, DIG_TRIG_ANGLE_MAX };
+                case 4: return new IList[] { DIG_HUM_SEN_SELINDEX, DIG_TRIG_HUM_MIN, DIG_TRIG_HUM_MAX };
+                case 5: return new IList[] { DIG_VOC_SELINDEX, DIG_TRIG_VOC_MIN, DIG_TRIG_VOC_MAX };
+            }
+            return null;
+        }
+
+        // 16-bit little-endian; volt and current in hundredths.
+        private static void Put(byte[] b, int i, object value)
+        {
+            int v = value is double d ? (int)Math.Round(d * 100) : Convert.ToInt32(value);
+            b[i] = (byte)v;
+            b[i + 1] = (byte)(v >> 8);
         }
 
         private void Decode(int s)

@@ -136,7 +136,7 @@ namespace Smart_Switch
         public string UNIT_FRIENDLY_NAME
         {
             get { return unitFriendlyName; }
-            set { IS_VALUE_CHANGED |= Set(ref unitFriendlyName, value?.Length > 25 ? value.Substring(0, 25) : value); }
+            set { IS_VALUE_CHANGED |= Set(ref unitFriendlyName, FitText(value, 25)); }
         }
 
         public byte RESTART_INPUT

@@ -1,5 +1,6 @@
 using SignalsMonitor;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -65,7 +66,7 @@ namespace Smart_Switch.Print_Doc
             clOutput[] outputs = parent?.OUTPUTS_DATA;
             if (outputs != null)
             {
-                foreach (clOutput output in outputs)
+                foreach (clOutput output in outputs.Take(devProperties.TOTAL_OUTPUTS))
                 {
                     if (output == null)
                     {
