@@ -74,8 +74,7 @@ namespace HelixToolkit.Wpf
             return corners;
         }
 
-        // "solid name / facet normal n n n / outer loop / vertex x y z (x3) / endloop / endfacet / endsolid";
-        // a facet with more than three vertices is split into a fan of triangles.
+        // "solid name / facet normal n n n / outer loop / vertex x y z (x3) / endloop / endfacet / endsolid".
         private static List<double> ReadAscii(string text)
         {
             string[] tokens = text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -101,13 +100,11 @@ namespace HelixToolkit.Wpf
                 }
                 else if (token == "endfacet")
                 {
-                    int vertexCount = facet.Count / 3;
-                    for (int v = 1; v + 1 < vertexCount; v++)
+                    if (facet.Count != 9)
                     {
-                        corners.AddRange(facet.GetRange(0, 3));
-                        corners.AddRange(facet.GetRange(v * 3, 3));
-                        corners.AddRange(facet.GetRange((v + 1) * 3, 3));
+                        throw new InvalidDataException("STL facet without exactly three vertices.");
                     }
+                    corners.AddRange(facet);
                     facet.Clear();
                 }
             }

@@ -1,10 +1,7 @@
 // Stand-in for MahApps.Metro's ToggleSwitch and NumericUpDown (the registry does not serve MahApps.Metro): plain
 // controls with the members the programs use; their looks are the default styles in Controls.xaml.
-using System;
-using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 namespace MahApps.Metro.Controls
@@ -77,33 +74,18 @@ namespace MahApps.Metro.Controls
         }
     }
 
-    /// <summary>
-    /// A number box: a TextBox (PART_TextBox) with up/down buttons (PART_UpButton, PART_DownButton) that step by 1.
-    /// Value is null while the box is empty and is kept within Minimum..Maximum.
-    /// </summary>
-    [TemplatePart(Name = "PART_TextBox", Type = typeof(TextBox))]
-    [TemplatePart(Name = "PART_UpButton", Type = typeof(ButtonBase))]
-    [TemplatePart(Name = "PART_DownButton", Type = typeof(ButtonBase))]
+    /// <summary>A number box: Value, Minimum and Maximum with a TextBox as its look.</summary>
     public class NumericUpDown : Control
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             nameof(Value), typeof(double?), typeof(NumericUpDown),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                (d, e) => ((NumericUpDown)d).UpdateText(), CoerceValue));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
-            nameof(Minimum), typeof(double), typeof(NumericUpDown),
-            new PropertyMetadata(double.MinValue, (d, e) => d.CoerceValue(ValueProperty)));
+            nameof(Minimum), typeof(double), typeof(NumericUpDown), new PropertyMetadata(double.MinValue));
 
         public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
-            nameof(Maximum), typeof(double), typeof(NumericUpDown),
-            new PropertyMetadata(double.MaxValue, (d, e) => d.CoerceValue(ValueProperty)));
-
-        private const double Step = 1;
-
-        private TextBox textBox;
-        private ButtonBase upButton;
-        private ButtonBase downButton;
+            nameof(Maximum), typeof(double), typeof(NumericUpDown), new PropertyMetadata(double.MaxValue));
 
         static NumericUpDown()
         {
@@ -126,122 +108,6 @@ namespace MahApps.Metro.Controls
         {
             get { return (double)GetValue(MaximumProperty); }
             set { SetValue(MaximumProperty, value); }
-        }
-
-        public override void OnApplyTemplate()
-        {
-            if (textBox != null)
-            {
-                textBox.LostKeyboardFocus -= TextBox_LostKeyboardFocus;
-                textBox.PreviewKeyDown -= TextBox_PreviewKeyDown;
-            }
-            if (upButton != null)
-            {
-                upButton.Click -= UpButton_Click;
-            }
-            if (downButton != null)
-            {
-                downButton.Click -= DownButton_Click;
-            }
-
-            base.OnApplyTemplate();
-
-            textBox = GetTemplateChild("PART_TextBox") as TextBox;
-            upButton = GetTemplateChild("PART_UpButton") as ButtonBase;
-            downButton = GetTemplateChild("PART_DownButton") as ButtonBase;
-
-            if (textBox != null)
-            {
-                textBox.LostKeyboardFocus += TextBox_LostKeyboardFocus;
-                textBox.PreviewKeyDown += TextBox_PreviewKeyDown;
-            }
-            if (upButton != null)
-            {
-                upButton.Click += UpButton_Click;
-            }
-            if (downButton != null)
-            {
-                downButton.Click += DownButton_Click;
-            }
-            UpdateText();
-        }
-
-        private static object CoerceValue(DependencyObject d, object baseValue)
-        {
-            var control = (NumericUpDown)d;
-            var value = (double?)baseValue;
-            if (value == null)
-            {
-                return null;
-            }
-            return Math.Max(control.Minimum, Math.Min(control.Maximum, value.Value));
-        }
-
-        private void StepBy(double delta)
-        {
-            CommitText();
-            double start = Value ?? Math.Max(Minimum, Math.Min(Maximum, 0));
-            Value = start + delta;
-        }
-
-        private void CommitText()
-        {
-            if (textBox == null)
-            {
-                return;
-            }
-            string text = textBox.Text.Trim();
-            if (text.Length == 0)
-            {
-                Value = null;
-            }
-            else if (double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out double parsed))
-            {
-                Value = parsed;
-            }
-            UpdateText();
-        }
-
-        private void UpdateText()
-        {
-            if (textBox != null)
-            {
-                textBox.Text = Value.HasValue ? Value.Value.ToString(CultureInfo.CurrentCulture) : string.Empty;
-            }
-        }
-
-        private void TextBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
-        {
-            CommitText();
-        }
-
-        private void TextBox_PreviewKeyDown(object sender, KeyEventArgs e)
-        {
-            switch (e.Key)
-            {
-                case Key.Enter:
-                    CommitText();
-                    e.Handled = true;
-                    break;
-                case Key.Up:
-                    StepBy(Step);
-                    e.Handled = true;
-                    break;
-                case Key.Down:
-                    StepBy(-Step);
-                    e.Handled = true;
-                    break;
-            }
-        }
-
-        private void UpButton_Click(object sender, RoutedEventArgs e)
-        {
-            StepBy(Step);
-        }
-
-        private void DownButton_Click(object sender, RoutedEventArgs e)
-        {
-            StepBy(-Step);
         }
     }
 }

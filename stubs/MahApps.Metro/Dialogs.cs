@@ -1,7 +1,8 @@
 // Stand-in for MahApps.Metro's dialogs (DialogManager, MetroDialogSettings, ProgressDialogController, ...; the
 // registry does not serve MahApps.Metro): message dialogs are modal windows owned by the MetroWindow, progress
-// dialogs are non-modal owned windows that block the window's content until closed.
+// dialogs are non-modal owned windows; while either is open, the whole MetroWindow is disabled.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -118,10 +119,6 @@ namespace MahApps.Metro.Controls.Dialogs
             {
                 throw new ArgumentNullException(nameof(window));
             }
-            if (!window.Dispatcher.CheckAccess())
-            {
-                return window.Dispatcher.Invoke(() => ShowProgressAsync(window, title, message, isCancelable, settings));
-            }
             var dialog = new ProgressDialogWindow(window, title, message, isCancelable, settings ?? new MetroDialogSettings());
             var controller = new ProgressDialogController(dialog);
             dialog.Show();
@@ -129,7 +126,7 @@ namespace MahApps.Metro.Controls.Dialogs
         }
     }
 
-    /// <summary>Drives an open progress dialog; its members may be called from any thread.</summary>
+    /// <summary>Drives an open progress dialog (from the UI thread).</summary>
     public class ProgressDialogController
     {
         private readonly ProgressDialogWindow dialog;
@@ -145,72 +142,61 @@ namespace MahApps.Metro.Controls.Dialogs
 
         public double Minimum
         {
-            get { return Get(() => dialog.ProgressBar.Minimum); }
-            set { Run(() => dialog.ProgressBar.Minimum = value); }
+            get { return dialog.ProgressBar.Minimum; }
+            set { dialog.ProgressBar.Minimum = value; }
         }
 
         public double Maximum
         {
-            get { return Get(() => dialog.ProgressBar.Maximum); }
-            set { Run(() => dialog.ProgressBar.Maximum = value); }
+            get { return dialog.ProgressBar.Maximum; }
+            set { dialog.ProgressBar.Maximum = value; }
         }
 
         public void SetIndeterminate()
         {
-            Run(() => dialog.ProgressBar.IsIndeterminate = true);
+            dialog.ProgressBar.IsIndeterminate = true;
         }
 
         public void SetCancelable(bool value)
         {
-            Run(() => dialog.SetCancelable(value));
+            dialog.SetCancelable(value);
         }
 
         public void SetProgress(double value)
         {
-            Run(() =>
-            {
-                dialog.ProgressBar.IsIndeterminate = false;
-                dialog.ProgressBar.Value = value;
-            });
+            dialog.ProgressBar.IsIndeterminate = false;
+            dialog.ProgressBar.Value = value;
         }
 
         public void SetMessage(string message)
         {
-            Run(() => dialog.MessageText.Text = message ?? string.Empty);
+            dialog.MessageText.Text = message ?? string.Empty;
         }
 
         /// <summary>Closes the dialog; calling it again does nothing.</summary>
         public Task CloseAsync()
         {
-            Run(() => dialog.CloseFromController());
+            dialog.CloseFromController();
             return Task.CompletedTask;
-        }
-
-        private void Run(Action action)
-        {
-            if (dialog.Dispatcher.CheckAccess())
-            {
-                action();
-            }
-            else
-            {
-                dialog.Dispatcher.Invoke(action);
-            }
-        }
-
-        private T Get<T>(Func<T> getter)
-        {
-            return dialog.Dispatcher.CheckAccess() ? getter() : dialog.Dispatcher.Invoke(getter);
         }
     }
 
-    /// <summary>Common layout: title, a body, a right-aligned row of buttons; colours from the theme brushes.</summary>
+    /// <summary>
+    /// Common layout: title, a body, a right-aligned row of buttons; colours from the theme brushes. While shown, the
+    /// owner is disabled as a whole (also its window commands and flyouts), like MahApps' overlay does.
+    /// </summary>
     internal abstract class DialogWindowBase : Window
     {
+        // Dialogs open per owner, so that the owner is enabled again only when the last one closes.
+        private static readonly Dictionary<MetroWindow, int> openDialogs = new Dictionary<MetroWindow, int>();
+
+        private readonly MetroWindow dialogOwner;
         private readonly StackPanel buttonRow;
+        private bool disablesOwner;
 
         protected DialogWindowBase(MetroWindow owner, string title, MetroDialogSettings settings)
         {
+            dialogOwner = owner;
             Title = title ?? string.Empty;
             Width = 480;
             SizeToContent = SizeToContent.Height;
@@ -267,6 +253,34 @@ namespace MahApps.Metro.Controls.Dialogs
         protected static TextBlock CreateMessageText(string message)
         {
             return new TextBlock { Text = message ?? string.Empty, TextWrapping = TextWrapping.Wrap };
+        }
+
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            openDialogs.TryGetValue(dialogOwner, out int count);
+            openDialogs[dialogOwner] = count + 1;
+            dialogOwner.IsEnabled = false;
+            disablesOwner = true;
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            if (disablesOwner)
+            {
+                disablesOwner = false;
+                int count = openDialogs[dialogOwner] - 1;
+                if (count == 0)
+                {
+                    openDialogs.Remove(dialogOwner);
+                    dialogOwner.IsEnabled = true;
+                }
+                else
+                {
+                    openDialogs[dialogOwner] = count;
+                }
+            }
+            base.OnClosed(e);
         }
 
         private void SetThemeBrush(DependencyProperty property, string key)
@@ -343,7 +357,6 @@ namespace MahApps.Metro.Controls.Dialogs
     {
         private readonly MetroWindow owner;
         private readonly Button cancelButton;
-        private UIElement disabledContent;
         private bool closingFromController;
         private bool closed;
 
@@ -361,14 +374,6 @@ namespace MahApps.Metro.Controls.Dialogs
             cancelButton = AddButton(settings.NegativeButtonText, "Cancel");
             cancelButton.Click += (sender, e) => CancelRequested?.Invoke(this, EventArgs.Empty);
             SetCancelable(isCancelable);
-
-            // The window blocks its owner's content like an overlay would.
-            var content = owner.Content as UIElement;
-            if (content != null && content.IsEnabled)
-            {
-                content.IsEnabled = false;
-                disabledContent = content;
-            }
 
             if (!owner.IsLoaded)
             {
@@ -428,11 +433,6 @@ namespace MahApps.Metro.Controls.Dialogs
         {
             closed = true;
             owner.Closed -= Owner_Closed;
-            if (disabledContent != null)
-            {
-                disabledContent.IsEnabled = true;
-                disabledContent = null;
-            }
             base.OnClosed(e);
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for MahApps.Metro's MetroWindow, WindowCommands, FlyoutsControl and Flyout (the registry does not serve
 // MahApps.Metro): a plain Window whose code-built template shows RightWindowCommands in a strip at the top right
-// and lays the Flyouts over the content, each at its Position while IsOpen.
+// and lays the Flyouts over the content, each at the right edge while IsOpen.
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
@@ -136,7 +136,7 @@ namespace MahApps.Metro.Controls
         }
     }
 
-    /// <summary>Holds a window's Flyouts; they overlap in one cell, each aligned by its own Position.</summary>
+    /// <summary>Holds a window's Flyouts; they overlap in one cell, each at the right edge.</summary>
     public class FlyoutsControl : ItemsControl
     {
         static FlyoutsControl()
@@ -148,14 +148,11 @@ namespace MahApps.Metro.Controls
 
     public enum Position
     {
-        Left,
-        Right,
-        Top,
-        Bottom
+        Right
     }
 
     /// <summary>
-    /// A panel laid over the window content at one edge; shown while IsOpen. Its look (header with a close
+    /// A panel laid over the window content at the right edge; shown while IsOpen. Its look (header with a close
     /// button) is the default style in Controls.xaml.
     /// </summary>
     [TemplatePart(Name = "PART_CloseButton", Type = typeof(ButtonBase))]
@@ -165,8 +162,7 @@ namespace MahApps.Metro.Controls
             nameof(Header), typeof(object), typeof(Flyout), new PropertyMetadata(null));
 
         public static readonly DependencyProperty PositionProperty = DependencyProperty.Register(
-            nameof(Position), typeof(Position), typeof(Flyout),
-            new PropertyMetadata(Position.Left, (d, e) => ((Flyout)d).UpdateAlignment()));
+            nameof(Position), typeof(Position), typeof(Flyout), new PropertyMetadata(Position.Right));
 
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(
             nameof(IsOpen), typeof(bool), typeof(Flyout),
@@ -185,7 +181,7 @@ namespace MahApps.Metro.Controls
         public Flyout()
         {
             Visibility = Visibility.Collapsed;
-            UpdateAlignment();
+            HorizontalAlignment = HorizontalAlignment.Right;
         }
 
         /// <summary>Raised after the flyout has been closed (IsOpen went from true to false).</summary>
@@ -240,29 +236,6 @@ namespace MahApps.Metro.Controls
             if (!open)
             {
                 flyout.RaiseEvent(new RoutedEventArgs(ClosingFinishedEvent, flyout));
-            }
-        }
-
-        private void UpdateAlignment()
-        {
-            switch (Position)
-            {
-                case Position.Right:
-                    HorizontalAlignment = HorizontalAlignment.Right;
-                    VerticalAlignment = VerticalAlignment.Stretch;
-                    break;
-                case Position.Top:
-                    HorizontalAlignment = HorizontalAlignment.Stretch;
-                    VerticalAlignment = VerticalAlignment.Top;
-                    break;
-                case Position.Bottom:
-                    HorizontalAlignment = HorizontalAlignment.Stretch;
-                    VerticalAlignment = VerticalAlignment.Bottom;
-                    break;
-                default:
-                    HorizontalAlignment = HorizontalAlignment.Left;
-                    VerticalAlignment = VerticalAlignment.Stretch;
-                    break;
             }
         }
     }
