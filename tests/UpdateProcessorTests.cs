@@ -63,6 +63,8 @@ namespace Tests
             File.WriteAllText(Path.Combine(content, "readme.txt"), "new readme");
             File.WriteAllText(Path.Combine(content, "Firmware", "fw2", "fw.hex"), "new firmware");
             ZipFile.CreateFromDirectory(content, Path.Combine(app, "update.zip"));
+            // The main program the updater restarts: Mono starts it, and it stops for want of WPF.
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selrevan_Control_Center.exe"), Path.Combine(app, "Selrevan_Control_Center.exe"));
 
             string output = RunUpdateProcessor();
 
@@ -73,6 +75,7 @@ namespace Tests
             Assert.False(Directory.Exists(Path.Combine(app, "update")));
             Assert.Contains(">3.1.4<", File.ReadAllText(registryValues));
             Assert.Contains("Starting main app...", output);
+            Assert.DoesNotContain("[ERROR]", output);
         }
 
         [Fact]

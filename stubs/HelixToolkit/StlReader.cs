@@ -79,33 +79,18 @@ namespace HelixToolkit.Wpf
         {
             string[] tokens = text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             var corners = new List<double>();
-            var facet = new List<double>();
             for (int i = 0; i < tokens.Length; i++)
             {
-                string token = tokens[i].ToLowerInvariant();
-                if (token == "facet")
-                {
-                    facet.Clear();
-                }
-                else if (token == "vertex")
+                if (tokens[i].ToLowerInvariant() == "vertex")
                 {
                     if (i + 3 >= tokens.Length)
                     {
                         throw new InvalidDataException("STL vertex with fewer than three coordinates.");
                     }
-                    facet.Add(ParseNumber(tokens[i + 1]));
-                    facet.Add(ParseNumber(tokens[i + 2]));
-                    facet.Add(ParseNumber(tokens[i + 3]));
+                    corners.Add(ParseNumber(tokens[i + 1]));
+                    corners.Add(ParseNumber(tokens[i + 2]));
+                    corners.Add(ParseNumber(tokens[i + 3]));
                     i += 3;
-                }
-                else if (token == "endfacet")
-                {
-                    if (facet.Count != 9)
-                    {
-                        throw new InvalidDataException("STL facet without exactly three vertices.");
-                    }
-                    corners.AddRange(facet);
-                    facet.Clear();
                 }
             }
             return corners;
