@@ -55,9 +55,15 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void AppliesUpdateZipAndStartsMainApp()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AppliesUpdateZipAndStartsMainApp(bool versionFileReachable)
         {
+            if (!versionFileReachable)
+            {
+                File.Delete(Path.Combine(root, "update.xml"));
+            }
             string content = Path.Combine(root, "content");
             Directory.CreateDirectory(Path.Combine(content, "Firmware", "fw2"));
             File.WriteAllText(Path.Combine(content, "readme.txt"), "new readme");
@@ -73,7 +79,7 @@ namespace Tests
             Assert.False(Directory.Exists(Path.Combine(app, "Firmware", "old")));
             Assert.False(File.Exists(Path.Combine(app, "Selrevan_Control_Center.InstallState")));
             Assert.False(Directory.Exists(Path.Combine(app, "update")));
-            Assert.Contains(">3.1.4<", File.ReadAllText(registryValues));
+            Assert.Contains(versionFileReachable ? ">3.1.4<" : ">1.0<", File.ReadAllText(registryValues));
             Assert.Contains("Starting main app...", output);
             Assert.DoesNotContain("[ERROR]", output);
         }

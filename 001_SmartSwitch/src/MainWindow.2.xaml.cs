@@ -405,16 +405,16 @@ namespace Smart_Switch
                                     if (i>=2 && i <= 3 && MCONTROL_DATA_NANO[(i - 2)] != null)
                                     {
                                             //Update modular data
-                                            MCONTROL_DATA[(i - 2)].OWNER = 1;
+                                            MCONTROL_DATA_NANO[(i - 2)].OWNER = 1;
 
                                         //Extra handling for Nano IO boards
                                         if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 21 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 23)
                                         {
                                             MCONTROL_DATA_NANO[(i - 2)].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.099));
                                         }
-                                        MCONTROL_DATA[(i - 2)].OUTPUTS_STATUS = new byte[] { buffer[17], buffer[18] };
+                                        MCONTROL_DATA_NANO[(i - 2)].OUTPUTS_STATUS = new byte[] { buffer[17], buffer[18] };
 
-                                            MCONTROL_DATA[(i - 2)].OWNER = -1;
+                                            MCONTROL_DATA_NANO[(i - 2)].OWNER = -1;
                                         
                                     }
                                 }
@@ -448,7 +448,7 @@ namespace Smart_Switch
 
                             }
 
-                            if (i >= 6 && DEVICE_PROPERTIES.HW_FAMILY_ID > 100 && MCONTROL_DATA[i - 6] != null)
+                            if (i >= 6 && DEVICE_PROPERTIES.HW_FAMILY_ID >= 100 && MCONTROL_DATA[i - 6] != null)
                             {
                                 //Update modular data
                                 MCONTROL_DATA[i - 6].OWNER = 1;

@@ -264,7 +264,7 @@ namespace Smart_Switch
                     PWRCONTROL_DATA.IS_VALUE_CHANGED = true;
                 }
 
-                if ((DEVICE_PROPERTIES.HW_FAMILY_ID >= 32 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34) || DEVICE_PROPERTIES.HW_FAMILY_ID > 100)
+                if ((DEVICE_PROPERTIES.HW_FAMILY_ID >= 32 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34) || DEVICE_PROPERTIES.HW_FAMILY_ID >= 100)
                 {
                     if (MCONTROL_DATA[0] != null)
                     {
@@ -321,6 +321,12 @@ namespace Smart_Switch
             }
             catch (Exception ex)
             {
+                btnUpload.IsEnabled = true;
+                if (uploadController != null)
+                {
+                    await uploadController.CloseAsync();
+                    uploadController = null;
+                }
                 await this.ShowMessageAsync((string)TryFindResource("msgExceptionOccured"), ex.Message);
                 closeAfterProcessing = false;
             }

@@ -57,7 +57,7 @@ namespace Smart_Switch
                             if (!string.IsNullOrEmpty(STATUS_DATA.UNIT_FRIENDLY_NAME))
                             {
                                 Encoding.UTF8.GetBytes(STATUS_DATA.UNIT_FRIENDLY_NAME.ToCharArray(), 0, STATUS_DATA.UNIT_FRIENDLY_NAME.Length, ddata, 4);
-                                ddata[3] = (byte)STATUS_DATA.UNIT_FRIENDLY_NAME.Length;
+                                ddata[3] = (byte)Encoding.UTF8.GetByteCount(STATUS_DATA.UNIT_FRIENDLY_NAME);
                             } else
                             {
                                 Encoding.UTF8.GetBytes(DEVICE_PROPERTIES.DEV_NAME.ToCharArray(), 0, DEVICE_PROPERTIES.DEV_NAME.Length, ddata, 4);
@@ -79,15 +79,18 @@ namespace Smart_Switch
                         UpStatus.Stage = UpStatus.Stage + 1; UpStatus.Attempts = 0;
                         break;
                     case 1:
-                        ddata[0] = 0x24;
-                        ddata[1] = 0x33;
-                        ddata[2] = 10;
-                        ddata[3] = STATUS_DATA.RESTART_INPUT;                               
-                        ddata[4] = STATUS_DATA.RESTART_CLICKS;
-                        ddata[5] = STATUS_DATA.RESTART_DURATION;
+                        if (STATUS_DATA != null)
+                        {
+                            ddata[0] = 0x24;
+                            ddata[1] = 0x33;
+                            ddata[2] = 10;
+                            ddata[3] = STATUS_DATA.RESTART_INPUT;                               
+                            ddata[4] = STATUS_DATA.RESTART_CLICKS;
+                            ddata[5] = STATUS_DATA.RESTART_DURATION;
 
 
-                        writeElcentral(ddata);
+                            writeElcentral(ddata);
+                        }
                             
                         // Proceed to the next upload stage.
                         UpStatus.Stage = UpStatus.Stage + 1; UpStatus.Attempts = 0;
@@ -120,10 +123,10 @@ namespace Smart_Switch
                             UpStatus.Attempts = 0;
 
                             // Set indicators to false.
-                            PWRCONTROL_DATA.IS_VALUE_CHANGED = false;
-                            TEMPCONTROL_DATA.IS_VALUE_CHANGED = false;
-                            VOLTCONTROL_DATA.IS_VALUE_CHANGED = false;
-                            COMCONTROL_DATA.IS_VALUE_CHANGED = false;
+                            if (PWRCONTROL_DATA != null) PWRCONTROL_DATA.IS_VALUE_CHANGED = false;
+                            if (TEMPCONTROL_DATA != null) TEMPCONTROL_DATA.IS_VALUE_CHANGED = false;
+                            if (VOLTCONTROL_DATA != null) VOLTCONTROL_DATA.IS_VALUE_CHANGED = false;
+                            if (COMCONTROL_DATA != null) COMCONTROL_DATA.IS_VALUE_CHANGED = false;
 
                             break;
                         }
@@ -470,7 +473,7 @@ namespace Smart_Switch
                         // Proceed to the next upload stage.
                         UpStatus.Stage = UpStatus.Stage + 1;
                         UpStatus.Attempts = 0;
-                        BCONTROL_DATA.IS_VALUE_CHANGED = false;
+                        if (BCONTROL_DATA != null) BCONTROL_DATA.IS_VALUE_CHANGED = false;
                         break;
 
                     case 9:
@@ -492,7 +495,7 @@ namespace Smart_Switch
                         // Proceed to the next upload stage.
                         UpStatus.Stage = UpStatus.Stage + 1;
                         UpStatus.Attempts = 0;
-                        BCONTROL_DATA.IS_BUTTONS_CHANGED = false;
+                        if (BCONTROL_DATA != null) BCONTROL_DATA.IS_BUTTONS_CHANGED = false;
                         break;
 
                     case 10:
@@ -588,8 +591,11 @@ namespace Smart_Switch
                         else
                         {
                             // Set indicator to false.
-                            COMCONTROL_DATA.IS_VALUE_CHANGED = false;
-                            COMCONTROL_DATA.IS_EXT_VALUE_CHANGED = false;
+                            if (COMCONTROL_DATA != null)
+                            {
+                                COMCONTROL_DATA.IS_VALUE_CHANGED = false;
+                                COMCONTROL_DATA.IS_EXT_VALUE_CHANGED = false;
+                            }
 
                             // Proceed to the next upload stage.
                             UpStatus.Stage = UpStatus.Stage + 1;
@@ -610,7 +616,7 @@ namespace Smart_Switch
                             break;
                         }
 
-                        if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 32 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34 ||  DEVICE_PROPERTIES.HW_FAMILY_ID > 100)
+                        if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 32 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34 ||  DEVICE_PROPERTIES.HW_FAMILY_ID >= 100)
                         {
                             if (MDIRCONTROL != null)
                             {
@@ -640,7 +646,7 @@ namespace Smart_Switch
                             // Proceed to the next upload stage.
                             UpStatus.Stage = UpStatus.Stage + 1;
                             UpStatus.Attempts = 0;
-                            INPUTSCONTROL_DATA.IS_VALUE_CHANGED = false;
+                            if (INPUTSCONTROL_DATA != null) INPUTSCONTROL_DATA.IS_VALUE_CHANGED = false;
                             break;
                         }
 
@@ -656,7 +662,7 @@ namespace Smart_Switch
                         // Proceed to the next upload stage.
                         UpStatus.Stage = UpStatus.Stage + 1;
                         UpStatus.Attempts = 0;
-                        INPUTSCONTROL_DATA.IS_VALUE_CHANGED = false;
+                        if (INPUTSCONTROL_DATA != null) INPUTSCONTROL_DATA.IS_VALUE_CHANGED = false;
 
                         break;
 

@@ -85,8 +85,8 @@ namespace Smart_Switch
                         VOUTPUTS_DATA[i].IS_EXT_PROCESSED = false;
                     }
                 }
-                for (int i = 0; i < CANBUS_IU_DATA.Length; i++) CANBUS_IU_DATA[i].IS_PROCESSED = false;
-                for (int i = 0; i < SWITCH_PANEL_DATA.Length; i++) SWITCH_PANEL_DATA[i].IS_PROCESSED = false;
+                for (int i = 0; i < CANBUS_IU_DATA.Length; i++) if (CANBUS_IU_DATA[i] != null) CANBUS_IU_DATA[i].IS_PROCESSED = false;
+                for (int i = 0; i < SWITCH_PANEL_DATA.Length; i++) if (SWITCH_PANEL_DATA[i] != null) SWITCH_PANEL_DATA[i].IS_PROCESSED = false;
                 for (int i = 0; i < SENSOR_MODULE_DATA.DATA_SET_PROCESSED.Length; i++) SENSOR_MODULE_DATA.DATA_SET_PROCESSED[i] = false;
                 COMCONTROL_DATA.IS_PART1_PROCESSED = false;
                 COMCONTROL_DATA.IS_PART2_PROCESSED = false;
@@ -462,7 +462,7 @@ namespace Smart_Switch
                             OpStatus.Attempts = 0;
                             return;
                         }
-                        if ((DEVICE_PROPERTIES.HW_FAMILY_ID > 100) || ((DEVICE_PROPERTIES.HW_FAMILY_ID >= 22) && (DEVICE_PROPERTIES.HW_FAMILY_ID <= 34)))
+                        if ((DEVICE_PROPERTIES.HW_FAMILY_ID >= 100) || ((DEVICE_PROPERTIES.HW_FAMILY_ID >= 22) && (DEVICE_PROPERTIES.HW_FAMILY_ID <= 34)))
                         {
                             fetchElcentral(OpCodes.get_m_ctrl_data);
                         }

@@ -65,7 +65,7 @@ namespace Smart_Switch
                     }
                     else
                     {
-                        saveDialog.FileName = DateTime.Now.ToShortDateString() + ".epf";
+                        saveDialog.FileName = DateTime.Now.ToString("yyyy-MM-dd") + ".epf";
                     }
                 }
 
@@ -511,8 +511,8 @@ namespace Smart_Switch
                             userNotesFile.Name = saveDialog.FileName;
                             STATUS_DATA.ACTIVE_PROFILE_NAME = System.IO.Path.GetFileName(saveDialog.FileName); //using it to print the report
                         }
-                        catch (Exception ex)
-                        { }    
+                        catch (Exception)
+                        { throw; }
                         
 
 

@@ -117,7 +117,7 @@ namespace Smart_Switch
                         OUTPUTS_DATA[3].OWNER = temp;
                     }
                 }
-                else if (DEVICE_PROPERTIES.HW_FAMILY_ID > 100)
+                else if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 100)
                 {
                     if (OUTPUTS_DATA[6] != null)
                     {
@@ -297,8 +297,9 @@ namespace Smart_Switch
 
                 this.STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", $"{parentTabIndex}:{childTabIndex[(int)parentTabIndex]}", "");
             }
-            catch
+            catch (Exception ex)
             {
+                await DialogManager.ShowMessageAsync(this, (string)this.TryFindResource("msgExceptionOccured"), ex.Message);
             }
         }
 
@@ -318,7 +319,7 @@ namespace Smart_Switch
                     else if (!String.IsNullOrEmpty(this.STATUS_DATA.SERIAL_NUMBER))
                         saveDialog.FileName = $"Smart_Switch_{this.STATUS_DATA.SERIAL_NUMBER}.epf";
                     else
-                        saveDialog.FileName = $"{DateTime.Now.ToShortDateString()}.epf";
+                        saveDialog.FileName = $"{DateTime.Now.ToString("yyyy-MM-dd")}.epf";
                 }
 
                 if (saveDialog.ShowDialog() == true)
@@ -369,6 +370,7 @@ namespace Smart_Switch
                         }
                         catch
                         {
+                            throw;
                         }
                         profileController.SetProgress(profileController.Maximum);
                         await TaskEx.Delay(500);
@@ -408,8 +410,9 @@ namespace Smart_Switch
                     this.STATUS_DATA.ACTIVE_PROFILE_NAME = Path.GetFileName(openDialog.FileName);
                     this.STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", $"{parentTabIndex}:{childTabIndex[(int)parentTabIndex]}", "");
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, (string)this.TryFindResource("msgExceptionOccured"));
                 }
             }
         }

@@ -151,7 +151,7 @@ namespace Smart_Switch
 
                         TabItem selectedTab = tabContentViewer.SelectedItem as TabItem;
                         STATUS_DATA.TAB_IN_VIEW = String.Format("->{0}", selectedTab.Header);
-                        STATUS_DATA.TAB_IN_VIEW += String.Format("->{0}", childTab.Header);
+                        STATUS_DATA.TAB_IN_VIEW += String.Format("->{0}", childTab?.Header);
                         if (userNotesFile.HasEntry("notes", String.Format("{0}:{1}", parentTabIndex, childTabIndex[parentTabIndex])))
                         {
                             STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", String.Format("{0}:{1}", parentTabIndex, childTabIndex[parentTabIndex]), "");
@@ -161,13 +161,16 @@ namespace Smart_Switch
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, (string)TryFindResource("msgExceptionOccured"));
+            }
         }
 
         private void TbFwUpdateStatus_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             //open the process to launch the download link
-            XmlTextReader textReader = new XmlTextReader("http://updates.vendor.example/updateFirmware.xml");
+            XmlTextReader textReader = new XmlTextReader("https://updates.vendor.example/updateFirmware.xml");
             textReader.XmlResolver = null;
 
             try
@@ -200,7 +203,7 @@ namespace Smart_Switch
                                         {
                                             Uri downloadUri;
                                             if (Uri.TryCreate(textReader.Value, UriKind.Absolute, out downloadUri) &&
-                                                (downloadUri.Scheme == Uri.UriSchemeHttp || downloadUri.Scheme == Uri.UriSchemeHttps))
+                                                downloadUri.Scheme == Uri.UriSchemeHttps)
                                                 System.Diagnostics.Process.Start(downloadUri.AbsoluteUri);
                                             break;
                                         }

@@ -404,9 +404,9 @@ namespace Smart_Switch
                 {
                     //deregister AHid dll
                     int hresult = 0;
-                    hresult = AHid_Deregister(0);
+                    hresult = AHid_Deregister(_pipeOut);
                     if (hresult != 0) Debug.Print("DEREGISTER ERROR for PipeOut");
-                    hresult = AHid_Deregister(1);
+                    hresult = AHid_Deregister(_pipeIn);
                     if (hresult != 0) Debug.Print("DEREGISTER ERROR for PipeIn");
                     //register again when the device is plugged in
                     _register = AHid_Register(ref _pipeOut, 1003u, 9218u, -1, 0, (byte)_repSize, 1);
@@ -498,7 +498,7 @@ namespace Smart_Switch
                 try
                 {
                     _register = AHid_Register(ref _pipeOut, 1003u, 9218u, -1, 0, (byte)_repSize, 1);
-                    if (AHid_Find(_pipeOut) == 0)
+                    if (AHid_Find(_pipeOut) == 0 || AHid_Find(_pipeOut) == 1)
                     {
                         _register = AHid_Register(ref _pipeIn, 1003u, 9218u, -1, 0, (byte)_repSize, 0);
                         Debug.Print("Register succesfull");
@@ -653,7 +653,7 @@ namespace Smart_Switch
                 case OpCodes.get_friendly_id: //$3>7 >> device returns friendly id
                     buffer[0] = 0x24; buffer[1] = 0x33; buffer[2] = 0x07; break;
                 case OpCodes.get_uv_protection_data: //$3>0 || $3>1 >> device returns UV data (level=0 or status=1)
-                    buffer[0] = 0x24; buffer[1] = 0x33; buffer[2] = 0x00; return;
+                    buffer[0] = 0x24; buffer[1] = 0x33; buffer[2] = 0x00; break;
                 case OpCodes.get_restart_data: //$3>11 >> devices return the auto-restart info
                     buffer[0] = 0x24; buffer[1] = 0x33; buffer[2] = 0x0B; break;
                 case OpCodes.get_BT_gen_data: //$3>13 >> BLE General Data

@@ -45,7 +45,7 @@ namespace Smart_Switch
                             await DialogManager.ShowMessageAsync(this, tlt, cntnt, MessageDialogStyle.Affirmative);
                             dResult = MessageDialogResult.Negative;
                         }
-                        else if (eHwFamily != -1 && DEVICE_PROPERTIES.HW_FAMILY_ID < 0x32 && eHwFamily >= 0x33)
+                        else if (eHwFamily != -1 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 0x32 && eHwFamily >= 0x33)
                         {
                             cntnt = (string)FindResource(String.Format("msgContent{0}", 10));
                             tlt = (string)FindResource(String.Format("msgTitle{0}", 10));
@@ -451,6 +451,7 @@ namespace Smart_Switch
 
                                     }
                                     COMCONTROL_DATA.INPUTS_BANK_DATA_PART1 = ib;
+                                    ib = new byte[COMCONTROL_DATA.INPUTS_BANK_DATA_PART2.Length];
                                     for (int i = 0; i < COMCONTROL_DATA.INPUTS_BANK_DATA_PART2.Length; i++)
                                     {
                                         ib[i] = (byte)eProfile.GetValue("COM_MANAGEMENT", String.Format("INPUTS_BANK_SRC{0}", (i+24)), 0);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace Smart_Switch
@@ -55,9 +56,15 @@ namespace Smart_Switch
                         Arguments = "-i -a \"" + arguments + "\"",
                     }
                 };
-                p.Start();
-                p.WaitForExit();
-                p.Dispose();
+                using (p)
+                {
+                    p.Start();
+                    Task<string> error = p.StandardError.ReadToEndAsync();
+                    string output = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    if (p.ExitCode != 0)
+                        MessageBox.Show(output + error.Result, "Error!");
+                }
                         
                 
             }

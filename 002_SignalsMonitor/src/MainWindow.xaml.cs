@@ -194,7 +194,7 @@ namespace SignalsMonitor
                     /* Try opening a pipe for output */
                     _register = AHid_Register(ref _pipeOut, _vid, _pid, -1, 0, (byte)_repSize, AHID_REP_TYPE_INT_OUT);
 
-                    if (AHid_Find(_pipeOut) == AHID_OK)
+                    if (AHid_Find(_pipeOut) == AHID_OK || AHid_Find(_pipeOut) == AHID_ATTACHED)
                     {
                         /* create the in-pipe to receive notifications, see AHid_Read() below */
                         _register = AHid_Register(ref _pipeIn, _vid, _pid, -1, 0, (byte)_repSize, AHID_REP_TYPE_INT_IN);
@@ -240,6 +240,7 @@ namespace SignalsMonitor
                         _deregister = AHid_Deregister(_pipeIn);
                         _pipeOut = 0;
                         _pipeIn = 0;
+                        lblConStatus.Text = "Device not Connected.";
                     }
                 }
                 catch (Exception ex)
@@ -292,9 +293,11 @@ namespace SignalsMonitor
                 {
                     UInt32 written = 0;
                     _write = AHid_Write(_pipeOut, buffer, _repSize, ref written);
+                    if (_write != AHID_OK) MessageBox.Show("Unable to write to the device.", "USB Comm Error");
                 }
                 catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, "USB Comm Error");
                 }
             }
         }
@@ -667,7 +670,7 @@ namespace SignalsMonitor
                                 {
                                     BG_PHY_OUT[i] = BG_ACTIVE_BRUSH;
                                 }
-                                else if ((i >= 8) && ((1 << (i - 8)) & buffer[17]) > 0)
+                                else if ((i >= 8) && ((1 << (i - 8)) & buffer[18]) > 0)
                                 {
                                     if (i < 12 && DEVICE_PROPERTIES.HW_FAMILY_ID >= 0x15 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 0x18)
                                     {
@@ -844,8 +847,6 @@ namespace SignalsMonitor
                     DEVICE_PROPERTIES.ON_BOARD_BT = false;
                     DEVICE_PROPERTIES.ON_BOARD_LCD = false;
                 }
-
-                DEVICE_PROPERTIES.HW_FAMILY_ID = buffer[22];
 
                 DEVICE_PROPERTIES.FW_VER_MAJ = buffer[1] - 48;
                 DEVICE_PROPERTIES.FW_VER_MIN = ((buffer[3] - 48) * 10) + buffer[5] - 48;

@@ -31,6 +31,8 @@ namespace UpdateProcessor
             {
                 Console.WriteLine("[ERROR] : "+ex.Message);
                 Console.WriteLine("[ERROR] : " + ex.StackTrace);
+                Environment.ExitCode = 1;
+                if (File.Exists(MAIN_APP_FILE_NAME + ".exe")) StartMainProcess();
             }
         }
 
@@ -72,32 +74,44 @@ namespace UpdateProcessor
             string xmlurl;
             XmlTextReader reader = null;
             xmlurl = updateUrl;
-            reader = new XmlTextReader(xmlurl);
-            reader.DtdProcessing = DtdProcessing.Prohibit;
-            reader.MoveToContent();
-            var element_name = string.Empty;
-            if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "SelrevanControlCenter"))
+            try
             {
-                while (reader.Read())
+                reader = new XmlTextReader(xmlurl);
+                reader.DtdProcessing = DtdProcessing.Prohibit;
+                reader.MoveToContent();
+                var element_name = string.Empty;
+                if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "SelrevanControlCenter"))
                 {
-                    if (reader.NodeType == XmlNodeType.Element)
+                    while (reader.Read())
                     {
-                        element_name = reader.Name;
-                    }
-                    else
-                    {
-                        if ((reader.NodeType == XmlNodeType.Text) && (reader.HasValue))
+                        if (reader.NodeType == XmlNodeType.Element)
                         {
-                            switch (element_name)
+                            element_name = reader.Name;
+                        }
+                        else
+                        {
+                            if ((reader.NodeType == XmlNodeType.Text) && (reader.HasValue))
                             {
-                                case "version":
-                                    latestVersion = new Version(reader.Value);
-                                    break;
+                                switch (element_name)
+                                {
+                                    case "version":
+                                        latestVersion = new Version(reader.Value);
+                                        break;
                                 
+                                }
                             }
                         }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error: " + ex.Message);
+                return;
+            }
+            finally
+            {
+                reader?.Close();
             }
 
             string keyName = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{59E4ABE5-321D-4AAE-B126-EEF62BB1648F}";
@@ -149,6 +163,7 @@ namespace UpdateProcessor
             {
                 Console.WriteLine("Killing process : " + proc.ProcessName);
                 proc.Kill();
+                proc.WaitForExit();
             }
         }
 

@@ -79,7 +79,7 @@ namespace Smart_Switch
             string text = (value ?? "").Replace("\0", "");
             while (Encoding.UTF8.GetByteCount(text) > length)
             {
-                text = text.Substring(0, text.Length - 1);
+                text = text.Substring(0, text.Length - (char.IsLowSurrogate(text[text.Length - 1]) ? 2 : 1));
             }
             return text;
         }

@@ -47,7 +47,7 @@ namespace Smart_Switch.UserControls
             }
             catch (Exception e)
             {
-                MessageBox.Show("Exception Error : " + e.StackTrace);
+                MessageBox.Show("Exception Error : " + e.Message + "\n" + e.StackTrace);
             }
 
             return device;

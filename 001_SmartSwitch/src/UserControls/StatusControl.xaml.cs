@@ -28,6 +28,8 @@ namespace Smart_Switch.UserControls
 
             if ((inputs & 0x01) > 0)
                 eLed0.SetBinding(Ellipse.FillProperty, mBind);
+            else
+                eLed0.Fill = Brushes.Gray;
         }
 
         private void btnAutoSync_CheckedChanged(object sender, RoutedEventArgs e)

@@ -32,7 +32,7 @@ namespace Smart_Switch.UserControls
             {
                 double p = System.Convert.ToDouble(parameter);
                 double v = System.Convert.ToDouble(value);
-                return p - v;                //Can't return Null - can return DependancyProperty.UnsetValue
+                return v - p;                //Can't return Null - can return DependancyProperty.UnsetValue
             }
 
         }

@@ -110,7 +110,7 @@ namespace Smart_Switch.debugTerm
                                 if (serialPort.BytesToRead > 0)
                                 {
                                     argument[0] = serialPort.ReadExisting();
-                                    (sender as BackgroundWorker).ReportProgress(0, argument);
+                                    (sender as BackgroundWorker).ReportProgress(0, new List<object>(argument));
                                 }
                                 else
                                 {
@@ -136,9 +136,13 @@ namespace Smart_Switch.debugTerm
                                     }
                                 }
                             }
-                            catch
+                            catch (Exception error)
                             {
-
+                                if (serialPort.IsOpen)
+                                {
+                                    serialPort.Close();
+                                    MessageBox.Show(error.ToString(), "Serial Read Error");
+                                }
                             }
                         }
                     }
