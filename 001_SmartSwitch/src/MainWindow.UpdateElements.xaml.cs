@@ -323,11 +323,11 @@ namespace Smart_Switch
                             {
                                 if (SWITCH_PANEL_DATA[i] != null)
                                 {
-                                    SWITCH_PANEL_DATA[i].SPL_TEMPERATURE = string.Format("{0:0.00}", ((Single)BitConverter.ToInt16(buffer, i * 2 + 9) * 0.25));
+                                    SWITCH_PANEL_DATA[i].SPL_TEMPERATURE = string.Format("{0:0.00}", (BitConverter.ToInt16(buffer, i * 2 + 9) * 0.25));
                                     SWITCH_PANEL_DATA[i].SENSOR_VALUE = buffer[i+17];//Attention - this value is transferred through variable structure
                                     //Byte Firmware contains HIGH and LOW nibble codes Example: [2][2] - FW 2.2 or 0xAB - FW 10.11.
                                     SWITCH_PANEL_DATA[i].SPL_FIRMWARE = new byte[] { (byte)((buffer[i * 2 + 21] & 0xF0) >> 4), (byte)(buffer[i * 2 + 21] & 0x0F) };
-                                    SWITCH_PANEL_DATA[i].SPL_CLICKS = (Byte)((buffer[i * 2 + 22]));
+                                    SWITCH_PANEL_DATA[i].SPL_CLICKS = buffer[i * 2 + 22];
                                 }
                             }
                         }
@@ -397,11 +397,11 @@ namespace Smart_Switch
                                 //================ Output load Calculation according to DC models
                                 if (DEVICE_PROPERTIES.HW_FAMILY_ID > 150)//24v systems
                                 {
-                                    OUTPUTS_DATA[i].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.245));
+                                    OUTPUTS_DATA[i].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)(buffer[i + 1] * 0.245));
                                 }
                                 else if(DEVICE_PROPERTIES.HW_FAMILY_ID >= 21 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 23)
                                 {
-                                    OUTPUTS_DATA[i].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.099));
+                                    OUTPUTS_DATA[i].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)(buffer[i + 1] * 0.099));
                                     if (i>=2 && i <= 3 && MCONTROL_DATA_NANO[(i - 2)] != null)
                                     {
                                             //Update modular data
@@ -410,7 +410,7 @@ namespace Smart_Switch
                                         //Extra handling for Nano IO boards
                                         if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 21 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 23)
                                         {
-                                            MCONTROL_DATA_NANO[(i - 2)].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.099));
+                                            MCONTROL_DATA_NANO[(i - 2)].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)(buffer[i + 1] * 0.099));
                                         }
                                         MCONTROL_DATA_NANO[(i - 2)].OUTPUTS_STATUS = new byte[] { buffer[17], buffer[18] };
 
@@ -420,7 +420,7 @@ namespace Smart_Switch
                                 }
                                 else if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 32 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34)
                                 {
-                                    OUTPUTS_DATA[i].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.499));
+                                    OUTPUTS_DATA[i].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)(buffer[i + 1] * 0.499));
                                     if (i>=2 && i <= 3 && MCONTROL_DATA[(i - 2)] != null)
                                     {
                                             //Update modular data
@@ -428,7 +428,7 @@ namespace Smart_Switch
 
                                         if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 32 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34)
                                         {
-                                            MCONTROL_DATA[(i - 2)].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.499));
+                                            MCONTROL_DATA[(i - 2)].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)(buffer[i + 1] * 0.499));
                                         }
                                         MCONTROL_DATA[(i - 2)].OUTPUTS_STATUS = new byte[] { buffer[17], buffer[18] };
 
@@ -439,7 +439,7 @@ namespace Smart_Switch
                                 
                                 else
                                 {
-                                    OUTPUTS_DATA[i].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.499));
+                                    OUTPUTS_DATA[i].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)(buffer[i + 1] * 0.499));
                                 }
                                 //================
                                 OUTPUTS_DATA[i].OUTPUTS_STATUS = new byte[] { buffer[17], buffer[18] };
@@ -455,11 +455,11 @@ namespace Smart_Switch
 
                                 if (DEVICE_PROPERTIES.HW_FAMILY_ID > 150)//24v systems
                                 {
-                                    MCONTROL_DATA[i - 6].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.245));
+                                    MCONTROL_DATA[i - 6].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)(buffer[i + 1] * 0.245));
                                 }
                                 else
                                 {
-                                    MCONTROL_DATA[i - 6].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)((Single)buffer[i + 1] * 0.499));
+                                    MCONTROL_DATA[i - 6].OUTPUT_LOAD = string.Format("{0:0.0}", (Single)(buffer[i + 1] * 0.499));
                                 }
 
                                 MCONTROL_DATA[i - 6].OUTPUTS_STATUS = new byte[] { buffer[17], buffer[18] };
@@ -474,8 +474,8 @@ namespace Smart_Switch
                             //Processing Data part 3 - Device parser from Quick Sync
                             if ((DEVICE_PROPERTIES.HW_FAMILY_ID >= 21 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34))
                             {
-                                STATUS_DATA.VOLTAGE = string.Format("{0:0.0}", ((Single)buffer[9] * 0.134));
-                                STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)((Single)oStatus * 0.099));
+                                STATUS_DATA.VOLTAGE = string.Format("{0:0.0}", (buffer[9] * 0.134));
+                                STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(oStatus * 0.099));
                             }
                             else
                             {
@@ -496,16 +496,16 @@ namespace Smart_Switch
                                 }
                                 else
                                 {
-                                    STATUS_DATA.VOLTAGE = string.Format("{0:0.0}", ((Single)buffer[9] * 0.124));
+                                    STATUS_DATA.VOLTAGE = string.Format("{0:0.0}", (buffer[9] * 0.124));
                                 }
                                 //=========
                                 if (DEVICE_PROPERTIES.HW_FAMILY_ID > 150)//24v systems
                                 {
-                                    STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)((Single)oStatus * 0.245));
+                                    STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(oStatus * 0.245));
                                 }
                                 else
                                 {
-                                    STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)((Single)oStatus * 0.499));
+                                    STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(oStatus * 0.499));
                                 }
                             }
 
@@ -513,7 +513,7 @@ namespace Smart_Switch
                             if (buffer[13] == 0xFF)//High Resolution
                             {
                                 Int16 temp = BitConverter.ToInt16(buffer, 10);//due to binary complient these variables are merged in buffer. 
-                                STATUS_DATA.TEMPERATURE = string.Format("{0:0.00}", ((Single)temp * 0.25));
+                                STATUS_DATA.TEMPERATURE = string.Format("{0:0.00}", (temp * 0.25));
                             }
                             else//Low resolution
                             {
@@ -554,7 +554,7 @@ namespace Smart_Switch
                             if (buffer[13] == 0xFF)
                             {
                                 Int16 hdc_temperature = BitConverter.ToInt16(buffer, 27);//temperature precission 0.25 degree
-                                HCONTROL_DATA.HDC_TEMPERATURE = string.Format("{0:0.00}°C", ((Single)hdc_temperature * 0.25));
+                                HCONTROL_DATA.HDC_TEMPERATURE = string.Format("{0:0.00}°C", (hdc_temperature * 0.25));
                             }
                             else
                             {
@@ -579,10 +579,10 @@ namespace Smart_Switch
                             if (buffer[13] == 0xFF)
                             {
                                 Int16 dev_temperature = BitConverter.ToInt16(buffer, 10);//high resolution - Built in temp. sensor 0.25 degree
-                                TEMPCONTROL_DATA.DEV_TEMPERATURE = string.Format("{0:0.00}°C", ((Single)dev_temperature * 0.25));
+                                TEMPCONTROL_DATA.DEV_TEMPERATURE = string.Format("{0:0.00}°C", (dev_temperature * 0.25));
 
                                 dev_temperature = BitConverter.ToInt16(buffer, 27);//temperature precission 0.25 degree
-                                TEMPCONTROL_DATA.HDC_TEMPERATURE = string.Format("{0:0.00}°C", ((Single)dev_temperature * 0.25));
+                                TEMPCONTROL_DATA.HDC_TEMPERATURE = string.Format("{0:0.00}°C", (dev_temperature * 0.25));
                             }
                             else
                             {
