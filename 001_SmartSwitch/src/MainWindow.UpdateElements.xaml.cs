@@ -151,8 +151,7 @@ namespace Smart_Switch
 
                         OUTPUTS_DATA[out_list_index].EXTENDED_DATA_BYTES = new_extended_bytes;
 
-                        string friendly_name = Encoding.UTF8.GetString(buffer, 12, 16).Replace("\0", string.Empty);
-                        OUTPUTS_DATA[out_list_index].FRIENDLY_NAME = friendly_name;
+                        OUTPUTS_DATA[out_list_index].FRIENDLY_NAME = Encoding.UTF8.GetString(buffer, 12, 16).Replace("\0", string.Empty);
 
                         OUTPUTS_DATA[out_list_index].OWNER = -1;
                     }
@@ -640,9 +639,7 @@ namespace Smart_Switch
                 {
                     STATUS_DATA.OWNER = 1;
                     //Aqusition of the Firmware string
-                    String tempFirmware = Encoding.UTF8.GetString(buffer, 1, 20);
-
-                    STATUS_DATA.FIRMWARE = tempFirmware;
+                    STATUS_DATA.FIRMWARE = Encoding.UTF8.GetString(buffer, 1, 20);
                     STATUS_DATA.DEV_PROPERTIES = DEVICE_PROPERTIES;
 
                     STATUS_DATA.OWNER = -1;
@@ -793,9 +790,7 @@ namespace Smart_Switch
 
                     STATUS_DATA.OWNER = 1;
 
-                    String tempFriendlyID = Encoding.UTF8.GetString(buffer, 2, buffer[1]).Replace("\0", string.Empty);
-
-                    STATUS_DATA.UNIT_FRIENDLY_NAME = tempFriendlyID;
+                    STATUS_DATA.UNIT_FRIENDLY_NAME = Encoding.UTF8.GetString(buffer, 2, buffer[1]).Replace("\0", string.Empty);
 
                     STATUS_DATA.OWNER = -1;
 
