@@ -382,11 +382,11 @@ namespace Smart_Switch
                     }
                     else//Sync FAST - DEFAULT SYNC - USED FOR DEVICE BASIC DATA SYNC (ALL DEVICES)
                     {
-                        Int32 oStatus = 0;
+                        Int32 totalCurrent = 0;
                         
                         for (int i = 0; i < DEVICE_PROPERTIES.TOTAL_OUTPUTS; i++)
                         {
-                            oStatus += buffer[i+1];
+                            totalCurrent += buffer[i+1];
 
                             if (OUTPUTS_DATA[i] != null)
                             {
@@ -474,7 +474,7 @@ namespace Smart_Switch
                             if ((DEVICE_PROPERTIES.HW_FAMILY_ID >= 21 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 34))
                             {
                                 STATUS_DATA.VOLTAGE = string.Format("{0:0.0}", (buffer[9] * 0.134));
-                                STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(oStatus * 0.099));
+                                STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(totalCurrent * 0.099));
                             }
                             else
                             {
@@ -500,11 +500,11 @@ namespace Smart_Switch
                                 //=========
                                 if (DEVICE_PROPERTIES.HW_FAMILY_ID > 150)//24v systems
                                 {
-                                    STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(oStatus * 0.245));
+                                    STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(totalCurrent * 0.245));
                                 }
                                 else
                                 {
-                                    STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(oStatus * 0.499));
+                                    STATUS_DATA.CURRENT = string.Format("{0:0.0}", (Single)(totalCurrent * 0.499));
                                 }
                             }
 
@@ -997,10 +997,10 @@ namespace Smart_Switch
                     {
                         INPUTSCONTROL_DATA.OWNER = 1;
 
-                        byte[] new_ip_bytes = new byte[INPUTSCONTROL_DATA.DATA_BYTES_COUNT];
-                        Array.Copy(buffer, 1, new_ip_bytes, 0, INPUTSCONTROL_DATA.DATA_BYTES_COUNT);
+                        byte[] new_input_bytes = new byte[INPUTSCONTROL_DATA.DATA_BYTES_COUNT];
+                        Array.Copy(buffer, 1, new_input_bytes, 0, INPUTSCONTROL_DATA.DATA_BYTES_COUNT);
 
-                        INPUTSCONTROL_DATA.INPUT_DATA_BYTES = new_ip_bytes;
+                        INPUTSCONTROL_DATA.INPUT_DATA_BYTES = new_input_bytes;
 
                         INPUTSCONTROL_DATA.OWNER = -1;
                     }
