@@ -25,9 +25,9 @@ namespace Smart_Switch
     /// </summary>
     public partial class MainWindow : MetroWindow
     {
-        private void updateHwFamilyID(byte hfID)
+        private void updateHwFamilyID(byte familyId)
         {
-            DEVICE_PROPERTIES.HW_FAMILY_ID = hfID;
+            DEVICE_PROPERTIES.HW_FAMILY_ID = familyId;
 
             if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 51)
             {
