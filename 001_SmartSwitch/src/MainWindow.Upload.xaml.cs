@@ -136,7 +136,7 @@ namespace Smart_Switch
                 MCONTROL_DATA[1].DEV_PROPERTIES = this.DEVICE_PROPERTIES;
             }
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < OUTPUTS_DATA.Length; i++)
             {
                 if (CONTROLS[i] != null)
                 {
@@ -293,7 +293,7 @@ namespace Smart_Switch
                     }
                 }
 
-                for (int i=0;i<4;i++)
+                for (int i=0;i<SWITCH_PANEL_DATA.Length;i++)
                 {
                     if (SWITCH_PANEL_DATA[i] != null)
                     {

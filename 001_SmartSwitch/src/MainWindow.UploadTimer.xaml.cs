@@ -454,7 +454,7 @@ namespace Smart_Switch
                         if (DEVICE_PROPERTIES.ON_BOARD_BT && BCONTROL_DATA != null && BCONTROL_DATA.IS_VALUE_CHANGED)
                         {
                             // Clear Array.
-                            for (int i = 0; i < 32; i++)
+                            for (int i = 0; i < ddata.Length; i++)
                             {
                                 ddata[i] = 0x00;
                             }
