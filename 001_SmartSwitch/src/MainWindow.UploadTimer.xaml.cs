@@ -71,7 +71,7 @@ namespace Smart_Switch
                             // Config Command.
                             ddata[0] = 0x24;
                             ddata[1] = 0x33;
-                            ddata[2] = (byte)6;
+                            ddata[2] = 6;
 
                             writeElcentral(ddata);
                             STATUS_DATA.IS_VALUE_CHANGED = false;
@@ -482,7 +482,7 @@ namespace Smart_Switch
                         {
                             for (int i = 0; i < BCONTROL_DATA.BLE_BTN_SYMBOLS.Count; i++)
                             {
-                                ddata[i + 3] = (byte)BCONTROL_DATA.SYMBOLS_LIST[(int)BCONTROL_DATA.BLE_BTN_SYMBOLS[i]].ID;
+                                ddata[i + 3] = BCONTROL_DATA.SYMBOLS_LIST[BCONTROL_DATA.BLE_BTN_SYMBOLS[i]].ID;
                             }
                             ddata[11] = BCONTROL_DATA.BUTTONS_FUNCTION_BYTE;
                             BCONTROL_DATA.BT_BUTTONS_COLOR.CopyTo(ddata, 20);
