@@ -350,7 +350,7 @@ namespace Smart_Switch
                             }
                             else if (DEVICE_PROPERTIES.ON_BOARD_CAN && (CANBUS_IU_DATA[i] != null) && !CANBUS_IU_DATA[i].IS_PROCESSED)
                             {
-                                tmpBuff = new byte[32];
+                                tmpBuff = new byte[_repSize];
                                 tmpBuff[0] = 0x24; tmpBuff[1] = 0x33; tmpBuff[2] = 0x22; tmpBuff[3] = (byte)(i + 1);
                                 writeElcentral(tmpBuff);
                                 break;
@@ -372,7 +372,7 @@ namespace Smart_Switch
                             }
                             else if (DEVICE_PROPERTIES.ON_BOARD_CAN && (SWITCH_PANEL_DATA[i] != null) && !SWITCH_PANEL_DATA[i].IS_PROCESSED)
                             {
-                                tmpBuff = new byte[32];
+                                tmpBuff = new byte[_repSize];
                                 tmpBuff[0] = 0x24; tmpBuff[1] = 0x33; tmpBuff[2] = 0x26; tmpBuff[3] = (byte)(i + 1);
                                 writeElcentral(tmpBuff);
                                 break;
@@ -394,7 +394,7 @@ namespace Smart_Switch
                             {
                                 if (!SENSOR_MODULE_DATA.DATA_SET_PROCESSED[i])
                                 {
-                                    tmpBuff = new byte[32];
+                                    tmpBuff = new byte[_repSize];
                                     tmpBuff[0] = 0x24; tmpBuff[1] = 0x33; tmpBuff[2] = 0x28; tmpBuff[3] = (byte)(i + 1);
                                     writeElcentral(tmpBuff);
                                     break;
@@ -410,13 +410,13 @@ namespace Smart_Switch
                         {
                             if (!COMCONTROL_DATA.IS_PART1_PROCESSED)
                             {
-                                tmpBuff = new byte[32];
+                                tmpBuff = new byte[_repSize];
                                 tmpBuff[0] = 0x24; tmpBuff[1] = 0x33; tmpBuff[2] = 0x24; tmpBuff[3] = 0x01;
                                 writeElcentral(tmpBuff);
                             }
                             else if (!COMCONTROL_DATA.IS_PART2_PROCESSED)
                             {
-                                tmpBuff = new byte[32];
+                                tmpBuff = new byte[_repSize];
                                 tmpBuff[0] = 0x24; tmpBuff[1] = 0x33; tmpBuff[2] = 0x24; tmpBuff[3] = 0x02;
                                 writeElcentral(tmpBuff);
                             }
