@@ -38,14 +38,14 @@ namespace Smart_Switch
                     {
                         tmpMsg = ((string)this.TryFindResource(string.Format("msgContent{0}", 24)));
                         tmpTitle = ((string)this.TryFindResource(string.Format("msgTitle{0}", 24)));
-                        MetroDialogSettings tmpDS = new MetroDialogSettings()
+                        MetroDialogSettings tmpConfirmSettings = new MetroDialogSettings()
                         {
                             AffirmativeButtonText = string.Format("{0}", (string)this.TryFindResource("msgContinue")),
                             NegativeButtonText = string.Format("{0}", (string)this.TryFindResource("msgCancel")),
                             ColorScheme = MetroDialogColorScheme.Inverted
                         };
 
-                        var result = await this.ShowMessageAsync(tmpTitle, tmpMsg, MessageDialogStyle.AffirmativeAndNegative, tmpDS);
+                        var result = await this.ShowMessageAsync(tmpTitle, tmpMsg, MessageDialogStyle.AffirmativeAndNegative, tmpConfirmSettings);
                         if (result == MessageDialogResult.Affirmative)
                         {
                             ignoreAllChanges();
