@@ -165,7 +165,7 @@ namespace Smart_Switch
             get { return deviceRole; }
             set
             {
-                DEVICE_PROPERTIES.DEVICE_ROLE = (int)value[0];
+                DEVICE_PROPERTIES.DEVICE_ROLE = value[0];
                 deviceRole[0] = value[0];
                 deviceRole[1] = value[1];
                 // as the outputs data objects already have been initialized
@@ -243,8 +243,8 @@ namespace Smart_Switch
                 TabItem parent = this.tabContentViewer.SelectedItem as TabItem;
                 this.STATUS_DATA.TAB_IN_VIEW = $"->{parent.Header}";
                 this.STATUS_DATA.TAB_IN_VIEW += $"->{parent.Header}";
-                if (userNotesFile.HasEntry("notes", $"{parentTabIndex}:{childTabIndex[(int)parentTabIndex]}"))
-                    this.STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", $"{parentTabIndex}:{childTabIndex[(int)parentTabIndex]}", "");
+                if (userNotesFile.HasEntry("notes", $"{parentTabIndex}:{childTabIndex[parentTabIndex]}"))
+                    this.STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", $"{parentTabIndex}:{childTabIndex[parentTabIndex]}", "");
                 else
                     this.STATUS_DATA.NOTES_DATA = "";
             }
@@ -295,7 +295,7 @@ namespace Smart_Switch
                     this.STATUS_DATA.ACTIVE_PROFILE_NAME = Path.GetFileName(userNotesFile.Name);
                 }
 
-                this.STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", $"{parentTabIndex}:{childTabIndex[(int)parentTabIndex]}", "");
+                this.STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", $"{parentTabIndex}:{childTabIndex[parentTabIndex]}", "");
             }
             catch (Exception ex)
             {
@@ -344,7 +344,7 @@ namespace Smart_Switch
                         profileController.SetProgress(1);
                         try
                         {
-                            this.userNotesFile.SetValue("notes", $"{parentTabIndex}:{childTabIndex[(int)parentTabIndex]}", STATUS_PAGE.tbNotes.Text);
+                            this.userNotesFile.SetValue("notes", $"{parentTabIndex}:{childTabIndex[parentTabIndex]}", STATUS_PAGE.tbNotes.Text);
                             string value;
                             // main tab
                             value = this.userNotesFile.GetValue("notes", "0:0", "");
@@ -408,7 +408,7 @@ namespace Smart_Switch
                 {
                     userNotesFile.Name = openDialog.FileName;
                     this.STATUS_DATA.ACTIVE_PROFILE_NAME = Path.GetFileName(openDialog.FileName);
-                    this.STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", $"{parentTabIndex}:{childTabIndex[(int)parentTabIndex]}", "");
+                    this.STATUS_DATA.NOTES_DATA = userNotesFile.GetValue("notes", $"{parentTabIndex}:{childTabIndex[parentTabIndex]}", "");
                 }
                 catch (Exception ex)
                 {
