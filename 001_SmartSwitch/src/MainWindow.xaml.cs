@@ -403,8 +403,7 @@ namespace Smart_Switch
                 if (_connected)
                 {
                     //deregister AHid dll
-                    int hresult = 0;
-                    hresult = AHid_Deregister(_pipeOut);
+                    int hresult = AHid_Deregister(_pipeOut);
                     if (hresult != 0) Debug.Print("DEREGISTER ERROR for PipeOut");
                     hresult = AHid_Deregister(_pipeIn);
                     if (hresult != 0) Debug.Print("DEREGISTER ERROR for PipeIn");
@@ -536,8 +535,7 @@ namespace Smart_Switch
             {
                 try
                 {
-                    int lres = 0;
-                    lres = AHid_Attached(_pipeOut, wParam, lParam);
+                    int lres = AHid_Attached(_pipeOut, wParam, lParam);
                     if (lres == 1)
                     {
                         Debug.Print("Device Attached!");
