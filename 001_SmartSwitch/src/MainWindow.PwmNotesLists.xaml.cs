@@ -331,9 +331,9 @@ namespace Smart_Switch
                         AnimateShow = false,
                         AnimateHide = false
                     };
-                    string message = (string)this.TryFindResource("msgTitle31");
-                    string title = (string)this.TryFindResource("msgContent31");
-                    profileController = await DialogManager.ShowProgressAsync(this, message, title, false, progSettings);
+                    string title = (string)this.TryFindResource("msgTitle31");
+                    string message = (string)this.TryFindResource("msgContent31");
+                    profileController = await DialogManager.ShowProgressAsync(this, title, message, false, progSettings);
                     profileController.SetIndeterminate();
                     profileController.SetCancelable(true);
                     profileController.Minimum = 0;
