@@ -175,7 +175,7 @@ namespace Smart_Switch
 
             try
             {
-                Version currentVersionFW = null;
+                Version latestVersionFW = null;
                 textReader.MoveToContent();
                 string elementName = "";
                 if ((textReader.NodeType == XmlNodeType.Element) && (textReader.Name == "Selrevan_DRB"))
@@ -194,9 +194,9 @@ namespace Smart_Switch
                                 {
                                     case "version":
                                         {
-                                            currentVersionFW = new Version(textReader.Value);
+                                            latestVersionFW = new Version(textReader.Value);
                                             //Check latest firmware version:
-                                            tbFwUpdateStatus.Text = string.Format("{0}: {1}v ", TryFindResource("textLatestFW"), currentVersionFW);
+                                            tbFwUpdateStatus.Text = string.Format("{0}: {1}v ", TryFindResource("textLatestFW"), latestVersionFW);
                                             break;
                                         }
                                     case "url":
