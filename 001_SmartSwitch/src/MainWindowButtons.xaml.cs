@@ -34,29 +34,29 @@ namespace Smart_Switch
                         AffirmativeButtonText = (string)FindResource("msgAffirmative"),
                         NegativeButtonText = (string)FindResource("msgNegative"),
                     };
-                    string cntnt = null;
-                    string tlt = null;
+                    string content = null;
+                    string title = null;
                     if (eVer != -1 && eVer >= 2)
                     {
                         if (eHwFamily != -1 && DEVICE_PROPERTIES.HW_FAMILY_ID >= 0x33 && eHwFamily <= 0x32)
                         {
-                            cntnt = (string)FindResource(String.Format("msgContent{0}", 9));
-                            tlt = (string)FindResource(String.Format("msgTitle{0}", 9));
-                            await DialogManager.ShowMessageAsync(this, tlt, cntnt, MessageDialogStyle.Affirmative);
+                            content = (string)FindResource(String.Format("msgContent{0}", 9));
+                            title = (string)FindResource(String.Format("msgTitle{0}", 9));
+                            await DialogManager.ShowMessageAsync(this, title, content, MessageDialogStyle.Affirmative);
                             dResult = MessageDialogResult.Negative;
                         }
                         else if (eHwFamily != -1 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 0x32 && eHwFamily >= 0x33)
                         {
-                            cntnt = (string)FindResource(String.Format("msgContent{0}", 10));
-                            tlt = (string)FindResource(String.Format("msgTitle{0}", 10));
-                            await DialogManager.ShowMessageAsync(this, tlt, cntnt, MessageDialogStyle.Affirmative);
+                            content = (string)FindResource(String.Format("msgContent{0}", 10));
+                            title = (string)FindResource(String.Format("msgTitle{0}", 10));
+                            await DialogManager.ShowMessageAsync(this, title, content, MessageDialogStyle.Affirmative);
                             dResult = MessageDialogResult.Negative;
                         }
                         else if (eFirmware != null && !eFirmware.Contains(STATUS_DATA.FIRMWARE))
                         {
-                            cntnt = (string)FindResource(String.Format("msgContent{0}", 8));
-                            tlt = (string)FindResource(String.Format("msgTitle{0}", 8));
-                            dResult = await DialogManager.ShowMessageAsync(this, tlt, cntnt, MessageDialogStyle.AffirmativeAndNegative, dialogSettings);
+                            content = (string)FindResource(String.Format("msgContent{0}", 8));
+                            title = (string)FindResource(String.Format("msgTitle{0}", 8));
+                            dResult = await DialogManager.ShowMessageAsync(this, title, content, MessageDialogStyle.AffirmativeAndNegative, dialogSettings);
                         }
 
                         if (dResult == MessageDialogResult.Affirmative)
@@ -91,16 +91,16 @@ namespace Smart_Switch
                             }
 
 
-                            var progrsDialogSettings = new MetroDialogSettings()
+                            var progressDialogSettings = new MetroDialogSettings()
                             {
                                 NegativeButtonText = (string)TryFindResource("msgCancel"),
                                 AnimateShow = false,
                                 AnimateHide = false,
                             };
 
-                            tlt = (string)TryFindResource("msgTitle29");
-                            cntnt = (string)TryFindResource("msgContent29");
-                            profileController = await DialogManager.ShowProgressAsync(this, tlt, cntnt, false, progrsDialogSettings);
+                            title = (string)TryFindResource("msgTitle29");
+                            content = (string)TryFindResource("msgContent29");
+                            profileController = await DialogManager.ShowProgressAsync(this, title, content, false, progressDialogSettings);
                             profileController.SetIndeterminate();
                             profileController.SetCancelable(true);
                             profileController.Minimum = 0;
@@ -565,21 +565,21 @@ namespace Smart_Switch
                     }
                     else
                     {
-                        cntnt = (string)FindResource(String.Format("msgContent{0}", 7));
-                        tlt = (string)FindResource(String.Format("msgTitle{0}", 7));
-                        dResult = await DialogManager.ShowMessageAsync(this, tlt, cntnt, MessageDialogStyle.AffirmativeAndNegative, dialogSettings);
+                        content = (string)FindResource(String.Format("msgContent{0}", 7));
+                        title = (string)FindResource(String.Format("msgTitle{0}", 7));
+                        dResult = await DialogManager.ShowMessageAsync(this, title, content, MessageDialogStyle.AffirmativeAndNegative, dialogSettings);
                         if (dResult == MessageDialogResult.Affirmative)
                         {
-                            var progrsDialogSettings = new MetroDialogSettings()
+                            var progressDialogSettings = new MetroDialogSettings()
                             {
                                 NegativeButtonText = (string)TryFindResource("msgCancel"),
                                 AnimateShow = false,
                                 AnimateHide = false,
                             };
 
-                            tlt = (string)TryFindResource("msgTitle29");
-                            cntnt = (string)TryFindResource("msgContent29");
-                            profileController = await DialogManager.ShowProgressAsync(this, tlt, cntnt, false, progrsDialogSettings);
+                            title = (string)TryFindResource("msgTitle29");
+                            content = (string)TryFindResource("msgContent29");
+                            profileController = await DialogManager.ShowProgressAsync(this, title, content, false, progressDialogSettings);
                             profileController.SetIndeterminate();
                             profileController.SetCancelable(true);
                             profileController.Minimum = 0;
