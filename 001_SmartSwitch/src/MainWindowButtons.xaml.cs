@@ -203,7 +203,7 @@ namespace Smart_Switch
                                 {
                                     if (SWITCH_PANEL_DATA[p] != null)
                                     {
-                                        SWITCH_PANEL_DATA[p].OWNER = (int)1;
+                                        SWITCH_PANEL_DATA[p].OWNER = 1;
                                         for (int i = 0; i < 8; i++)
                                         {
                                             SWITCH_PANEL_DATA[p].SPL_BUTTONS_FUNCTION[i] = (byte)eProfile.GetValue(String.Format("SWITCH_PANEL_{0}", p+1), String.Format("B{0}_FUNC", i + 1), SWITCH_PANEL_DATA[p].SPL_BUTTONS_FUNCTION[i]);
@@ -234,7 +234,7 @@ namespace Smart_Switch
                                 {
                                     if (eProfile.HasSection(String.Format("U{0}", OUTPUTS_DATA[i].OUTPUT_ID)))
                                     {
-                                        OUTPUTS_DATA[i].OWNER = (int)1;
+                                        OUTPUTS_DATA[i].OWNER = 1;
                                         OUTPUTS_DATA[i].FRIENDLY_NAME = eProfile.GetValue(String.Format("U{0}", OUTPUTS_DATA[i].OUTPUT_ID), "FNAME", OUTPUTS_DATA[i].FRIENDLY_NAME);
                                         OUTPUTS_DATA[i].MIN_VOLTAGE = (byte)eProfile.GetValue(String.Format("U{0}", OUTPUTS_DATA[i].OUTPUT_ID), "UVD_MIN", OUTPUTS_DATA[i].MIN_VOLTAGE);
                                         OUTPUTS_DATA[i].MAX_VOLTAGE = (byte)eProfile.GetValue(String.Format("U{0}", OUTPUTS_DATA[i].OUTPUT_ID), "UVD_MAX", OUTPUTS_DATA[i].MAX_VOLTAGE);
@@ -245,7 +245,7 @@ namespace Smart_Switch
                                             try
                                             {
                                                 //U2
-                                                OUTPUTS_DATA[i + 1].OWNER = (int)1;
+                                                OUTPUTS_DATA[i + 1].OWNER = 1;
                                                 OUTPUTS_DATA[i + 1].FUSE_SIZE = 0;
                                                 OUTPUTS_DATA[i + 1].OWNER = -1;
                                             }
@@ -265,8 +265,8 @@ namespace Smart_Switch
                                                     case 1: OUTPUTS_DATA[i].FUSE_SIZE = 4; break;
                                                     case 2: OUTPUTS_DATA[i].FUSE_SIZE = 6; break;
                                                     case 3: OUTPUTS_DATA[i].FUSE_SIZE = 8; break;
-                                                    case 4: OUTPUTS_DATA[i].FUSE_SIZE = (byte)9; break;
-                                                    case 5: OUTPUTS_DATA[i].FUSE_SIZE = (byte)10; break;
+                                                    case 4: OUTPUTS_DATA[i].FUSE_SIZE = 9; break;
+                                                    case 5: OUTPUTS_DATA[i].FUSE_SIZE = 10; break;
                                                 }
                                             }
                                             else if (eHwFamily > 0x14 && eHwFamily < 0x19)
@@ -322,7 +322,7 @@ namespace Smart_Switch
                                         OUTPUTS_DATA[i].IS_VALUE_CHANGED = true;
                                         OUTPUTS_DATA[i].IS_EXT_VALUE_CHANGED = true;
                                         OUTPUTS_DATA[i].IS_EXT2_VALUE_CHANGED = true;
-                                        OUTPUTS_DATA[i].OWNER = (int)-1;
+                                        OUTPUTS_DATA[i].OWNER = -1;
                                         await TaskEx.Delay(10);
                                     }
                                 }
@@ -406,7 +406,7 @@ namespace Smart_Switch
                                 {
                                     if (VOUTPUTS_DATA[i] != null)
                                     {
-                                        VOUTPUTS_DATA[i].OWNER = (int)1;
+                                        VOUTPUTS_DATA[i].OWNER = 1;
                                         VOUTPUTS_DATA[i].EX_INPUT_1 = (byte)eProfile.GetValue(String.Format("VU{0}", VOUTPUTS_DATA[i].VOUTPUT_ID), "EX_INPUT_1", VOUTPUTS_DATA[i].EX_INPUT_1);
                                         VOUTPUTS_DATA[i].EX_INPUT_2 = (byte)eProfile.GetValue(String.Format("VU{0}", VOUTPUTS_DATA[i].VOUTPUT_ID), "EX_INPUT_2", VOUTPUTS_DATA[i].EX_INPUT_2);
                                         VOUTPUTS_DATA[i].EX_INPUT_3 = (byte)eProfile.GetValue(String.Format("VU{0}", VOUTPUTS_DATA[i].VOUTPUT_ID), "EX_INPUT_3", VOUTPUTS_DATA[i].EX_INPUT_3);
@@ -441,7 +441,7 @@ namespace Smart_Switch
                                 profileController.SetProgress(14);
                                 if (eProfile.HasSection("COM_MANAGEMENT"))
                                 {
-                                    COMCONTROL_DATA.COM_ROLE_INDEX = (int)eProfile.GetValue("COM_MANAGEMENT", "DEVICE_ROLE", 0);
+                                    COMCONTROL_DATA.COM_ROLE_INDEX = eProfile.GetValue("COM_MANAGEMENT", "DEVICE_ROLE", 0);
                                     COMCONTROL_DATA.COM_SLAVE_ID = (byte)eProfile.GetValue("COM_MANAGEMENT", "DEVICE_ID", 11);
                                     byte[] ib = new byte[COMCONTROL_DATA.INPUTS_BANK_DATA_PART1.Length];
                                     for (int i = 0; i < COMCONTROL_DATA.INPUTS_BANK_DATA_PART1.Length; i++)
@@ -466,7 +466,7 @@ namespace Smart_Switch
                                 {
                                     if (MCONTROL_DATA[i] != null)
                                     {
-                                        MCONTROL_DATA[i].OWNER = (int)1;
+                                        MCONTROL_DATA[i].OWNER = 1;
                                         MCONTROL_DATA[i].FUSE_SIZE = eProfile.GetValue(String.Format("MOTOR_CONTROL_{0}", i+1), "FUSE_SIZE", MCONTROL_DATA[i].FUSE_SIZE);
                                         MCONTROL_DATA[i].EX_INPUT_1 = (byte)eProfile.GetValue(String.Format("MOTOR_CONTROL_{0}", i+1), "EX_INPUT_1", MCONTROL_DATA[i].EX_INPUT_1);
                                         MCONTROL_DATA[i].IN1_INVERTED = eProfile.GetValue(String.Format("MOTOR_CONTROL_{0}", i + 1), "IN1_INVERTED", MCONTROL_DATA[i].IN1_INVERTED);
@@ -517,10 +517,10 @@ namespace Smart_Switch
                                         SENSOR_MODULE_DATA.AIN_TRIG_VOLT_MIN[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_TRIG_VOLT_MIN", SENSOR_MODULE_DATA.AIN_TRIG_VOLT_MIN[i]);
                                         SENSOR_MODULE_DATA.AIN_TRIG_VOLT_MAX[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_TRIG_VOLT_MAX", SENSOR_MODULE_DATA.AIN_TRIG_VOLT_MAX[i]);
                                         SENSOR_MODULE_DATA.AIN_CURR_SELINDEX[i] = (byte)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_CURR_SRC", SENSOR_MODULE_DATA.AIN_CURR_SELINDEX[i]);
-                                        SENSOR_MODULE_DATA.AIN_TRIG_CURR_MIN[i] = (double)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_TRIG_CURR_MIN", SENSOR_MODULE_DATA.AIN_TRIG_CURR_MIN[i]);
-                                        SENSOR_MODULE_DATA.AIN_TRIG_CURR_MAX[i] = (double)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_TRIG_CURR_MAX", SENSOR_MODULE_DATA.AIN_TRIG_CURR_MAX[i]);
+                                        SENSOR_MODULE_DATA.AIN_TRIG_CURR_MIN[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_TRIG_CURR_MIN", SENSOR_MODULE_DATA.AIN_TRIG_CURR_MIN[i]);
+                                        SENSOR_MODULE_DATA.AIN_TRIG_CURR_MAX[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_TRIG_CURR_MAX", SENSOR_MODULE_DATA.AIN_TRIG_CURR_MAX[i]);
                                         SENSOR_MODULE_DATA.RAD_DIGITAL_ARRAY[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "RAD_DIGITAL", SENSOR_MODULE_DATA.RAD_DIGITAL_ARRAY[i]);
-                                        SENSOR_MODULE_DATA.DIG_SENSORS_SELINDEX[i] = (byte)analogOrderMap[(byte)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "SELECTED_SENSOR_DIG", SENSOR_MODULE_DATA.DIG_SENSOR_LIST[SENSOR_MODULE_DATA.DIG_SENSORS_SELINDEX[i]].ItemID)];
+                                        SENSOR_MODULE_DATA.DIG_SENSORS_SELINDEX[i] = analogOrderMap[(byte)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "SELECTED_SENSOR_DIG", SENSOR_MODULE_DATA.DIG_SENSOR_LIST[SENSOR_MODULE_DATA.DIG_SENSORS_SELINDEX[i]].ItemID)];
                                         SENSOR_MODULE_DATA.DIG_TEMP_SELINDEX[i] = (byte)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "DIG_TEMP_SRC", SENSOR_MODULE_DATA.DIG_TEMP_SELINDEX[i]);
                                         SENSOR_MODULE_DATA.DIG_TRIG_TEMP_MIN[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "DIG_TRIG_TEMP_MIN", SENSOR_MODULE_DATA.DIG_TRIG_TEMP_MIN[i]);
                                         SENSOR_MODULE_DATA.DIG_TRIG_TEMP_MAX[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "DIG_TRIG_TEMP_MAX", SENSOR_MODULE_DATA.DIG_TRIG_TEMP_MAX[i]);
