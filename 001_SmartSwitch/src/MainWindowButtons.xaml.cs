@@ -188,12 +188,12 @@ namespace Smart_Switch
                                 {
                                     if (eProfile.HasSection(String.Format("CANBUS_IU_CONTROL{0}", i)) && CANBUS_IU_DATA[i] != null)
                                     {
-                                        byte[] ib = new byte[CANBUS_IU_DATA[i].DATA_BYTES.Length];
+                                        byte[] bytes = new byte[CANBUS_IU_DATA[i].DATA_BYTES.Length];
                                         for (int a = 0; a < CANBUS_IU_DATA[i].DATA_BYTES.Length; a++)
                                         {
-                                            ib[a] = (byte)eProfile.GetValue(String.Format("CANBUS_IU_CONTROL{0}", i), String.Format("DATASET_BYTE{0}", a), CANBUS_IU_DATA[i].DATA_BYTES[a]);
+                                            bytes[a] = (byte)eProfile.GetValue(String.Format("CANBUS_IU_CONTROL{0}", i), String.Format("DATASET_BYTE{0}", a), CANBUS_IU_DATA[i].DATA_BYTES[a]);
                                         }
-                                        CANBUS_IU_DATA[i].DATA_BYTES = ib;
+                                        CANBUS_IU_DATA[i].DATA_BYTES = bytes;
                                         CANBUS_IU_DATA[i].TRICKLE_DOWN = true;
                                     }
                                 }
@@ -330,59 +330,59 @@ namespace Smart_Switch
                                 profileController.SetProgress(9);
                                 if (eProfile.HasSection("PWR_MANAGEMENT"))
                                 {
-                                    byte[] ib = new byte[PWRCONTROL_DATA.PM_DATA_BYTES.Length];
+                                    byte[] bytes = new byte[PWRCONTROL_DATA.PM_DATA_BYTES.Length];
                                     for (int i = 0; i < PWRCONTROL_DATA.PM_DATA_BYTES.Length; i++)
                                     {
-                                        ib[i] = (byte)eProfile.GetValue("PWR_MANAGEMENT", String.Format("PM_DATA_BYTE{0}", i), PWRCONTROL_DATA.PM_DATA_BYTES[i]);
+                                        bytes[i] = (byte)eProfile.GetValue("PWR_MANAGEMENT", String.Format("PM_DATA_BYTE{0}", i), PWRCONTROL_DATA.PM_DATA_BYTES[i]);
                                     }
-                                    PWRCONTROL_DATA.PM_DATA_BYTES = ib;
+                                    PWRCONTROL_DATA.PM_DATA_BYTES = bytes;
                                 }
                                 await TaskEx.Delay(100);
                                 profileController.SetProgress(10);
                                 if (eProfile.HasSection("TEMP_MANAGEMENT"))
                                 {
-                                    short[] sb = new short[TEMPCONTROL_DATA.TEMP_DATA_INT16.Length];
-                                    for (int i = 0; i < sb.Length; i++)
+                                    short[] tempValues = new short[TEMPCONTROL_DATA.TEMP_DATA_INT16.Length];
+                                    for (int i = 0; i < tempValues.Length; i++)
                                     {
-                                        sb[i] = (short)eProfile.GetValue("TEMP_MANAGEMENT", String.Format("TEMP_DATA_INT{0}", i), TEMPCONTROL_DATA.TEMP_DATA_INT16[i]);
+                                        tempValues[i] = (short)eProfile.GetValue("TEMP_MANAGEMENT", String.Format("TEMP_DATA_INT{0}", i), TEMPCONTROL_DATA.TEMP_DATA_INT16[i]);
                                     }
-                                    byte[] ib = new byte[TEMPCONTROL_DATA.TEMP_SETTING_BYTES.Length];
-                                    for (int i = 0; i < ib.Length; i++)
+                                    byte[] settingBytes = new byte[TEMPCONTROL_DATA.TEMP_SETTING_BYTES.Length];
+                                    for (int i = 0; i < settingBytes.Length; i++)
                                     {
-                                        ib[i] = (byte)eProfile.GetValue("TEMP_MANAGEMENT", String.Format("TEMP_SET_BYTE{0}", i), TEMPCONTROL_DATA.TEMP_SETTING_BYTES[i]);
+                                        settingBytes[i] = (byte)eProfile.GetValue("TEMP_MANAGEMENT", String.Format("TEMP_SET_BYTE{0}", i), TEMPCONTROL_DATA.TEMP_SETTING_BYTES[i]);
 
                                     }
-                                    for(byte i =0; i<ib.Length; i++)
+                                    for(byte i =0; i<settingBytes.Length; i++)
                                     {
                                         if (i <= 8)
-                                            TEMPCONTROL_DATA.SET_PARAMETERS(i, sb[i], sb[i + 9], ib[i]);
+                                            TEMPCONTROL_DATA.SET_PARAMETERS(i, tempValues[i], tempValues[i + 9], settingBytes[i]);
                                         else
-                                            TEMPCONTROL_DATA.SET_PARAMETERS(i, sb[i + 9], sb[i + 21], ib[i]);
+                                            TEMPCONTROL_DATA.SET_PARAMETERS(i, tempValues[i + 9], tempValues[i + 21], settingBytes[i]);
                                     }
                                 }
                                 await TaskEx.Delay(100);
                                 profileController.SetProgress(11);
                                 if (eProfile.HasSection("VOLT_MANAGEMENT"))
                                 {
-                                    byte[] ib = new byte[VOLTCONTROL_DATA.VOLTAGE_DATA_BYTES.Length];
-                                    for (int i = 0; i < ib.Length; i++)
+                                    byte[] voltBytes = new byte[VOLTCONTROL_DATA.VOLTAGE_DATA_BYTES.Length];
+                                    for (int i = 0; i < voltBytes.Length; i++)
                                     {
-                                        ib[i] = (byte)eProfile.GetValue("VOLT_MANAGEMENT", String.Format("VOLT_DATA_BYTE{0}", i), VOLTCONTROL_DATA.VOLTAGE_DATA_BYTES[i]);
+                                        voltBytes[i] = (byte)eProfile.GetValue("VOLT_MANAGEMENT", String.Format("VOLT_DATA_BYTE{0}", i), VOLTCONTROL_DATA.VOLTAGE_DATA_BYTES[i]);
                                     }
-                                    byte[] ib2 = new byte[VOLTCONTROL_DATA.VOLT_SETTING_BYTES.Length];
-                                    for (int i = 0; i < ib2.Length; i++)
+                                    byte[] settingBytes = new byte[VOLTCONTROL_DATA.VOLT_SETTING_BYTES.Length];
+                                    for (int i = 0; i < settingBytes.Length; i++)
                                     {
-                                        ib2[i] = (byte)eProfile.GetValue("VOLT_MANAGEMENT", String.Format("VOLT_SET_BYTE{0}", i), VOLTCONTROL_DATA.VOLT_SETTING_BYTES[i]);
+                                        settingBytes[i] = (byte)eProfile.GetValue("VOLT_MANAGEMENT", String.Format("VOLT_SET_BYTE{0}", i), VOLTCONTROL_DATA.VOLT_SETTING_BYTES[i]);
                                     }
-                                    for(byte i=0; i< ib2.Length; i++)
+                                    for(byte i=0; i< settingBytes.Length; i++)
                                     {
                                         if (i <= 8)
                                         {
-                                            VOLTCONTROL_DATA.SET_PARAMETERS(i, ib[i], ib[i + 9], ib2[i]);
+                                            VOLTCONTROL_DATA.SET_PARAMETERS(i, voltBytes[i], voltBytes[i + 9], settingBytes[i]);
                                         }
                                         else
                                         {
-                                            VOLTCONTROL_DATA.SET_PARAMETERS(i, ib[i+9], ib[i + 21], ib2[i]);
+                                            VOLTCONTROL_DATA.SET_PARAMETERS(i, voltBytes[i+9], voltBytes[i + 21], settingBytes[i]);
                                         }
                                     }
                                 }
@@ -391,12 +391,12 @@ namespace Smart_Switch
                                 if (INPUTSCONTROL_DATA!= null)
                                 {
                                     INPUTSCONTROL_DATA.OWNER = 1;
-                                    byte[] ib = new byte[INPUTSCONTROL_DATA.INPUT_DATA_BYTES.Length];
+                                    byte[] bytes = new byte[INPUTSCONTROL_DATA.INPUT_DATA_BYTES.Length];
                                     for (int i = 0; i < INPUTSCONTROL_DATA.INPUT_DATA_BYTES.Length; i++)
                                     {
-                                        ib[i] = (byte)eProfile.GetValue("INPUTS_MANAGEMENT", String.Format("INPUTS_DATA_BYTE{0}", i), 0);
+                                        bytes[i] = (byte)eProfile.GetValue("INPUTS_MANAGEMENT", String.Format("INPUTS_DATA_BYTE{0}", i), 0);
                                     }
-                                    INPUTSCONTROL_DATA.INPUT_DATA_BYTES = ib;
+                                    INPUTSCONTROL_DATA.INPUT_DATA_BYTES = bytes;
                                     INPUTSCONTROL_DATA.OWNER = -1;
                                     INPUTSCONTROL_DATA.IS_VALUE_CHANGED = true;
                                 }
@@ -443,22 +443,22 @@ namespace Smart_Switch
                                 {
                                     COMCONTROL_DATA.COM_ROLE_INDEX = eProfile.GetValue("COM_MANAGEMENT", "DEVICE_ROLE", 0);
                                     COMCONTROL_DATA.COM_SLAVE_ID = (byte)eProfile.GetValue("COM_MANAGEMENT", "DEVICE_ID", 11);
-                                    byte[] ib = new byte[COMCONTROL_DATA.INPUTS_BANK_DATA_PART1.Length];
+                                    byte[] bytes = new byte[COMCONTROL_DATA.INPUTS_BANK_DATA_PART1.Length];
                                     for (int i = 0; i < COMCONTROL_DATA.INPUTS_BANK_DATA_PART1.Length; i++)
                                     {
-                                        ib[i] = (byte)eProfile.GetValue("COM_MANAGEMENT", String.Format("INPUTS_BANK_SRC{0}", i), 0);
+                                        bytes[i] = (byte)eProfile.GetValue("COM_MANAGEMENT", String.Format("INPUTS_BANK_SRC{0}", i), 0);
 
 
                                     }
-                                    COMCONTROL_DATA.INPUTS_BANK_DATA_PART1 = ib;
-                                    ib = new byte[COMCONTROL_DATA.INPUTS_BANK_DATA_PART2.Length];
+                                    COMCONTROL_DATA.INPUTS_BANK_DATA_PART1 = bytes;
+                                    bytes = new byte[COMCONTROL_DATA.INPUTS_BANK_DATA_PART2.Length];
                                     for (int i = 0; i < COMCONTROL_DATA.INPUTS_BANK_DATA_PART2.Length; i++)
                                     {
-                                        ib[i] = (byte)eProfile.GetValue("COM_MANAGEMENT", String.Format("INPUTS_BANK_SRC{0}", (i+24)), 0);
+                                        bytes[i] = (byte)eProfile.GetValue("COM_MANAGEMENT", String.Format("INPUTS_BANK_SRC{0}", (i+24)), 0);
 
 
                                     }
-                                    COMCONTROL_DATA.INPUTS_BANK_DATA_PART2 = ib;
+                                    COMCONTROL_DATA.INPUTS_BANK_DATA_PART2 = bytes;
                                 }
                                 await TaskEx.Delay(100);
                                 profileController.SetProgress(15);
