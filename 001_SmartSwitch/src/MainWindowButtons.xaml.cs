@@ -508,7 +508,7 @@ namespace Smart_Switch
                                 if (SENSOR_MODULE_DATA !=null)
                                 {
                                     SENSOR_MODULE_DATA.OWNER = 1;
-                                    byte[] analogOrderMap = new byte[] { 0, 1, 4, 5, 2, 3 };
+                                    byte[] digSensorIndexById = new byte[] { 0, 1, 4, 5, 2, 3 };
                                     for (int i=0; i<12; i++)
                                     {
                                         SENSOR_MODULE_DATA.RAD_ANALOG_ARRAY[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i+1), "RAD_ANALOG", SENSOR_MODULE_DATA.RAD_ANALOG_ARRAY[i]);
@@ -520,7 +520,7 @@ namespace Smart_Switch
                                         SENSOR_MODULE_DATA.AIN_TRIG_CURR_MIN[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_TRIG_CURR_MIN", SENSOR_MODULE_DATA.AIN_TRIG_CURR_MIN[i]);
                                         SENSOR_MODULE_DATA.AIN_TRIG_CURR_MAX[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "AIN_TRIG_CURR_MAX", SENSOR_MODULE_DATA.AIN_TRIG_CURR_MAX[i]);
                                         SENSOR_MODULE_DATA.RAD_DIGITAL_ARRAY[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "RAD_DIGITAL", SENSOR_MODULE_DATA.RAD_DIGITAL_ARRAY[i]);
-                                        SENSOR_MODULE_DATA.DIG_SENSORS_SELINDEX[i] = analogOrderMap[(byte)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "SELECTED_SENSOR_DIG", SENSOR_MODULE_DATA.DIG_SENSOR_LIST[SENSOR_MODULE_DATA.DIG_SENSORS_SELINDEX[i]].ItemID)];
+                                        SENSOR_MODULE_DATA.DIG_SENSORS_SELINDEX[i] = digSensorIndexById[(byte)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "SELECTED_SENSOR_DIG", SENSOR_MODULE_DATA.DIG_SENSOR_LIST[SENSOR_MODULE_DATA.DIG_SENSORS_SELINDEX[i]].ItemID)];
                                         SENSOR_MODULE_DATA.DIG_TEMP_SELINDEX[i] = (byte)eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "DIG_TEMP_SRC", SENSOR_MODULE_DATA.DIG_TEMP_SELINDEX[i]);
                                         SENSOR_MODULE_DATA.DIG_TRIG_TEMP_MIN[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "DIG_TRIG_TEMP_MIN", SENSOR_MODULE_DATA.DIG_TRIG_TEMP_MIN[i]);
                                         SENSOR_MODULE_DATA.DIG_TRIG_TEMP_MAX[i] = eProfile.GetValue(String.Format("SENSOR_{0}", i + 1), "DIG_TRIG_TEMP_MAX", SENSOR_MODULE_DATA.DIG_TRIG_TEMP_MAX[i]);
