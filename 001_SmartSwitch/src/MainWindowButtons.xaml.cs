@@ -199,7 +199,7 @@ namespace Smart_Switch
                                 }
                                 await TaskEx.Delay(100);
                                 profileController.SetProgress(7);
-                                for (int p = 0; p < 4; p++)
+                                for (int p = 0; p < SWITCH_PANEL_DATA.Length; p++)
                                 {
                                     if (SWITCH_PANEL_DATA[p] != null)
                                     {
@@ -462,7 +462,7 @@ namespace Smart_Switch
                                 }
                                 await TaskEx.Delay(100);
                                 profileController.SetProgress(15);
-                                for (int i = 0; i < 2; i++)
+                                for (int i = 0; i < MCONTROL_DATA.Length; i++)
                                 {
                                     if (MCONTROL_DATA[i] != null)
                                     {
