@@ -29,19 +29,19 @@ namespace Smart_Switch
 
                 if (Context.Parameters.Count > 0)
                 {
-                    foreach (string keys in Context.Parameters.Keys)
+                    foreach (string key in Context.Parameters.Keys)
                     {
 
-                        if (keys.ToLower().Equals("action"))
-                            action = Context.Parameters[keys];
+                        if (key.ToLower().Equals("action"))
+                            action = Context.Parameters[key];
 
-                        if (keys.ToLower().Equals("assemblypath"))
-                            assemblypath = Context.Parameters[keys];
+                        if (key.ToLower().Equals("assemblypath"))
+                            assemblypath = Context.Parameters[key];
                     }
                     assemblypath = assemblypath.Substring(0, assemblypath.LastIndexOf("\\"));
                 }
 
-                string arguments = assemblypath + "\\dfu-prog-usb-1.2.2\\atmel_usb_dfu.inf";
+                string infPath = assemblypath + "\\dfu-prog-usb-1.2.2\\atmel_usb_dfu.inf";
 
                 Process p = new Process
                 {
@@ -53,7 +53,7 @@ namespace Smart_Switch
                         RedirectStandardError = true,
 
                         FileName = "C:\\Windows\\Sysnative\\PnPutil.exe",
-                        Arguments = "-i -a \"" + arguments + "\"",
+                        Arguments = "-i -a \"" + infPath + "\"",
                     }
                 };
                 using (p)
@@ -68,9 +68,9 @@ namespace Smart_Switch
                         
                 
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                MessageBox.Show(ex2.Message,"Error!");
+                MessageBox.Show(ex.Message,"Error!");
             }
 
         }
