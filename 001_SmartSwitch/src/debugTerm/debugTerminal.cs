@@ -33,8 +33,8 @@ namespace Smart_Switch.debugTerm
         public List<string> GetAllPorts()
         {
             List<string> ports = new List<string>();
-            string[] _ports = SerialPort.GetPortNames();
-            foreach (var port in _ports)
+            string[] portNames = SerialPort.GetPortNames();
+            foreach (var port in portNames)
             {
                 ports.Add(port);
             }
@@ -61,7 +61,7 @@ namespace Smart_Switch.debugTerm
 
             serialPort = new SerialPort();
             serialPort.PortName = cmbPorts.SelectedItem.ToString();
-            serialPort.BaudRate = Convert.ToInt32("9600");
+            serialPort.BaudRate = 9600;
             serialPort.Handshake = Handshake.XOnXOff;
             serialPort.Parity = Parity.None;
             serialPort.DataBits = 8;
