@@ -156,13 +156,13 @@ namespace Smart_Switch.debugTerm
         private void SerialWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             string progress = (string)(e.UserState as List<object>)[0];
-            rtbTerminal.AppendText(progress);
-            rtbTerminal.ScrollToEnd();
-            tbLineCount.Text = String.Format("Line Count: {0}", rtbTerminal.LineCount);
+            tbTerminal.AppendText(progress);
+            tbTerminal.ScrollToEnd();
+            tbLineCount.Text = String.Format("Line Count: {0}", tbTerminal.LineCount);
 
-            if (rtbTerminal.LineCount > 500)
+            if (tbTerminal.LineCount > 500)
             {
-                rtbTerminal.Clear();
+                tbTerminal.Clear();
             }
         }
 
