@@ -28,9 +28,8 @@ namespace Smart_Switch.UserControls
         public void setRotation(short rotation)
         {
             Vector3D axis = new Vector3D(1, 0, 0);
-            short angle = rotation;
             Matrix3D matrix = device3D.Transform.Value;
-            matrix.Rotate( new Quaternion( axis, angle ) );
+            matrix.Rotate( new Quaternion( axis, rotation ) );
             device3D.Transform = new MatrixTransform3D(matrix);
         }
 
