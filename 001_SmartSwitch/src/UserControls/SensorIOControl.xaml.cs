@@ -33,7 +33,7 @@ namespace Smart_Switch.UserControls
             device3D.Transform = new MatrixTransform3D(matrix);
         }
 
-        private Model3D Display3d(string model)
+        private Model3D Display3d(string modelPath)
         {
             Model3D device = null;
 
@@ -42,7 +42,7 @@ namespace Smart_Switch.UserControls
                 viewPort3d.RotateGesture = new System.Windows.Input.MouseGesture(System.Windows.Input.MouseAction.LeftClick);
                
                 ModelImporter import = new ModelImporter();
-                device = import.Load(model);
+                device = import.Load(modelPath);
             }
             catch (Exception e)
             {
