@@ -15,9 +15,9 @@ namespace Smart_Switch.UserControls
         MainWindow parent;
         private Binding mBind = new Binding();
 
-        public StatusControl(MainWindow p)
+        public StatusControl(MainWindow parent)
         {
-            parent = p;
+            this.parent = parent;
             InitializeComponent();
         }
         public void bindLEDs(byte inputs)
