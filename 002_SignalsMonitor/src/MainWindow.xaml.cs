@@ -658,10 +658,10 @@ namespace SignalsMonitor
                         {
                             //Physical Outputs
 
-                            int cT = 0;
+                            int totalCurrent = 0;
                             for (int i = 0; i <= 7; i++)
                             {
-                                cT += buffer[i + 1];
+                                totalCurrent += buffer[i + 1];
                             }
 
                             for (byte i = 0; i < 16; i++)
@@ -695,16 +695,16 @@ namespace SignalsMonitor
                             if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 0x15 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 0x17)
                             {
                                 tb_UnitInVolt.Text = String.Format("{0:0.0}V", ((float)buffer[9] * 0.134));
-                                tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)cT * 0.099));
+                                tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)totalCurrent * 0.099));
                             }
                             else
                             {
                                 if (buffer[9] > 128)
                                 {
-                                    byte[] ivs = { 41, 43, 45, 47, 49, 51, 53, 55, 57, 59, 61, 63, 65, 67, 69, 71, 73, 75, 77, 79, 81, 83, 85, 87, 89, 91, 93, 95, 97, 99, 101, 103, 105, 107, 109, 111, 113, 115, 117, 119,
+                                    byte[] rawVoltages = { 41, 43, 45, 47, 49, 51, 53, 55, 57, 59, 61, 63, 65, 67, 69, 71, 73, 75, 77, 79, 81, 83, 85, 87, 89, 91, 93, 95, 97, 99, 101, 103, 105, 107, 109, 111, 113, 115, 117, 119,
                                                 121, 123, 125, 127, 128, 129, 131, 133, 135, 137, 139, 140, 142, 143, 145, 146, 148, 149, 151, 152, 153, 155, 156, 158, 159, 160, 161, 163, 164, 165, 166, 167, 168, 169, 170, 171, 172, 173, 174,
                                                 175, 176, 177, 178, 179, 180, 181, 182, 183, 184, 185, 186, 187, 188, 189, 190, 191, 192, 193, 194};
-                                    string[] cIVs = { "5.0", "5.25", "5.5", "5.75", "6.0", "6.25", "6.5", "6.75", "7.0", "7.25", "7.5", "7.75", "8.0", "8.25", "8.5", "8.75", "9.0", "9.25", "9.5", "9.75", "10", "10.25", "10.5", "10.75",
+                                    string[] voltageTexts = { "5.0", "5.25", "5.5", "5.75", "6.0", "6.25", "6.5", "6.75", "7.0", "7.25", "7.5", "7.75", "8.0", "8.25", "8.5", "8.75", "9.0", "9.25", "9.5", "9.75", "10", "10.25", "10.5", "10.75",
                                                   "11.0", "11.25", "11.5", "11.75", "12.0", "12.25", "12.5", "12.75", "13.0", "13.25", "13.5", "13.75",
                                                   "14.0", "14.25", "14.5", "14.75", "15.0", "15.25", "15.5", "15.75",
                                                   "16.0", "16.25", "16.5", "16.75", "17.0", "17.25", "17.5", "17.75",
@@ -715,11 +715,11 @@ namespace SignalsMonitor
                                                   "26.0", "26.5", "26.75", "27.0", "27.5", "27.75", "28.0", "28.5",
                                                   "28.75", "29.0", "29.5", "30.0", "30.5", "31.0", "32.0"};
 
-                                    for (int i = 0; i < ivs.Length; i++)
+                                    for (int i = 0; i < rawVoltages.Length; i++)
                                     {
-                                        if (buffer[9] <= ivs[i])
+                                        if (buffer[9] <= rawVoltages[i])
                                         {
-                                            tb_UnitInVolt.Text = (i > 0) ? (cIVs[i - 1] + "V") : (cIVs[i] + "V");
+                                            tb_UnitInVolt.Text = (i > 0) ? (voltageTexts[i - 1] + "V") : (voltageTexts[i] + "V");
                                             break;
                                         }
                                     }
@@ -731,11 +731,11 @@ namespace SignalsMonitor
 
                                 if (DEVICE_PROPERTIES.HW_FAMILY_ID > 150)
                                 {
-                                    tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)cT * 0.245));
+                                    tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)totalCurrent * 0.245));
                                 }
                                 else
                                 {
-                                    tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)cT * 0.499));
+                                    tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)totalCurrent * 0.499));
                                 }
                             }
 
