@@ -25,7 +25,7 @@ namespace SignalsMonitor
         Profile settingsFile = new Xml();
         string settingsFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Addio_CC", "Settings.xml");
         ResourceDictionary dict = new ResourceDictionary();
-        fwInfo firmwarInfo;
+        fwInfo firmwareInfo;
 
         #region Elcnentral USB-HID Comm and its Variables
 
@@ -254,10 +254,10 @@ namespace SignalsMonitor
         {
             try
             {
-                byte[] buffer2 = new byte[_repSize];
-                UInt32 written = 0;
-                int read = AHid_Read(_pipeIn, buffer2, _repSize, ref written);
-                updateElements(buffer2);
+                byte[] buffer = new byte[_repSize];
+                UInt32 bytesRead = 0;
+                int read = AHid_Read(_pipeIn, buffer, _repSize, ref bytesRead);
+                updateElements(buffer);
             }
             catch (Exception ex)
             {
