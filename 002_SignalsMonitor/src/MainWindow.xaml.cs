@@ -501,10 +501,10 @@ namespace SignalsMonitor
                                         BG_SPL_4[i] = BG_INACTIVE_BRUSH;
                                 }
 
-                                tbSPL1_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 9) * 0.25));
-                                tbSPL2_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 11) * 0.25));
-                                tbSPL3_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 13) * 0.25));
-                                tbSPL4_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 15) * 0.25));
+                                tbSPL1_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 9) * 0.25));
+                                tbSPL2_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 11) * 0.25));
+                                tbSPL3_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 13) * 0.25));
+                                tbSPL4_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 15) * 0.25));
                             }
                             catch (Exception ex) { }
                         }
@@ -592,7 +592,7 @@ namespace SignalsMonitor
                                     BG_CBIU_1[i] = BG_INACTIVE_BRUSH;
                             }
 
-                            tbCBIU1_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 4) * 0.25));
+                            tbCBIU1_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 4) * 0.25));
 
                             for (byte i = 0; i < 22; i++)
                             {
@@ -606,7 +606,7 @@ namespace SignalsMonitor
                                     BG_CBIU_2[i] = BG_INACTIVE_BRUSH;
                             }
 
-                            tbCBIU2_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 9) * 0.25));
+                            tbCBIU2_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 9) * 0.25));
 
                             for (byte i = 0; i < 22; i++)
                             {
@@ -620,7 +620,7 @@ namespace SignalsMonitor
                                     BG_CBIU_3[i] = BG_INACTIVE_BRUSH;
                             }
 
-                            tbCBIU3_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 14) * 0.25));
+                            tbCBIU3_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 14) * 0.25));
 
                             for (byte i = 0; i < 22; i++)
                             {
@@ -634,7 +634,7 @@ namespace SignalsMonitor
                                     BG_CBIU_4[i] = BG_INACTIVE_BRUSH;
                             }
 
-                            tbCBIU4_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 19) * 0.25));
+                            tbCBIU4_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 19) * 0.25));
 
                             for (byte i = 0; i < 48; i++)
                             {
@@ -694,8 +694,8 @@ namespace SignalsMonitor
                             // Unit Parameters
                             if (DEVICE_PROPERTIES.HW_FAMILY_ID >= 0x15 && DEVICE_PROPERTIES.HW_FAMILY_ID <= 0x17)
                             {
-                                tb_UnitInVolt.Text = String.Format("{0:0.0}V", ((float)buffer[9] * 0.134));
-                                tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)totalCurrent * 0.099));
+                                tb_UnitInVolt.Text = String.Format("{0:0.0}V", (buffer[9] * 0.134));
+                                tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", (totalCurrent * 0.099));
                             }
                             else
                             {
@@ -726,16 +726,16 @@ namespace SignalsMonitor
                                 }
                                 else
                                 {
-                                    tb_UnitInVolt.Text = String.Format("{0:0.0}V", ((float)buffer[9] * 0.124));
+                                    tb_UnitInVolt.Text = String.Format("{0:0.0}V", (buffer[9] * 0.124));
                                 }
 
                                 if (DEVICE_PROPERTIES.HW_FAMILY_ID > 150)
                                 {
-                                    tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)totalCurrent * 0.245));
+                                    tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", (totalCurrent * 0.245));
                                 }
                                 else
                                 {
-                                    tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", ((float)totalCurrent * 0.499));
+                                    tb_UnitTotalAmp.Text = String.Format("{0:0.0}A", (totalCurrent * 0.499));
                                 }
                             }
 
@@ -743,7 +743,7 @@ namespace SignalsMonitor
                             if (buffer[13] == 0xFF)
                             {
                                 Int16 i16Temp = BitConverter.ToInt16(buffer, 10);
-                                tb_UnitTemp.Text = String.Format("{0:0.00}°C", (float)((float)i16Temp * 0.25));
+                                tb_UnitTemp.Text = String.Format("{0:0.00}°C", (float)(i16Temp * 0.25));
                             }
                             else
                             {
@@ -795,7 +795,7 @@ namespace SignalsMonitor
                             if (buffer[13] == 0xFF)
                             {
                                 Int16 i16Temp = BitConverter.ToInt16(buffer, 27);
-                                tbHC_temp.Text = String.Format("({0:0.00}°C)", ((float)BitConverter.ToInt16(buffer, 27) * 0.25));
+                                tbHC_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 27) * 0.25));
                             }
                             else
                             {
