@@ -794,7 +794,6 @@ namespace SignalsMonitor
 
                             if (buffer[13] == 0xFF)
                             {
-                                Int16 i16Temp = BitConverter.ToInt16(buffer, 27);
                                 tbHC_temp.Text = String.Format("({0:0.00}°C)", (BitConverter.ToInt16(buffer, 27) * 0.25));
                             }
                             else
