@@ -21,7 +21,7 @@ namespace UpdateProcessor
                 Console.WriteLine("Starting...");
                 StopMainProcess();
                 ExtractUpdate();
-                CopyPastUpdate();
+                CopyPasteUpdate();
                 RemoveInstallStateFile();
                 DeleteFolder();
                 StartMainProcess();
@@ -67,7 +67,7 @@ namespace UpdateProcessor
             }
         }
 
-        private static void UpdateingVersion()
+        private static void UpdateDisplayVersion()
         {
              System.Version latestVersion = null;
             string updateUrl = System.Configuration.ConfigurationManager.AppSettings["UpdateUrl"] ?? "https://updates.example/production/update.xml";
@@ -138,11 +138,11 @@ namespace UpdateProcessor
             }
         }
 
-        private static void CopyPastUpdate()
+        private static void CopyPasteUpdate()
         {
             Console.WriteLine("Starting files copy...");
             var extractTo = GetExtractToPath();
-            UpdateingVersion();
+            UpdateDisplayVersion();
             DirectoryInfo source = new DirectoryInfo(extractTo);
             var target = GetExecutingAssemblyPath();
             source.DeepCopy(target);
