@@ -71,12 +71,10 @@ namespace UpdateProcessor
         {
              System.Version latestVersion = null;
             string updateUrl = System.Configuration.ConfigurationManager.AppSettings["UpdateUrl"] ?? "https://updates.example/production/update.xml";
-            string xmlurl;
             XmlTextReader reader = null;
-            xmlurl = updateUrl;
             try
             {
-                reader = new XmlTextReader(xmlurl);
+                reader = new XmlTextReader(updateUrl);
                 reader.DtdProcessing = DtdProcessing.Prohibit;
                 reader.MoveToContent();
                 var element_name = string.Empty;
