@@ -56,10 +56,10 @@ namespace UpdateProcessor
         public static void RemoveExistingFirmwares()
         {
             var executingAssemblyPath = GetExecutingAssemblyPath();
-            var extractTo = Path.Combine(executingAssemblyPath, "Firmware");
-            if (Directory.Exists(extractTo))
+            var firmwarePath = Path.Combine(executingAssemblyPath, "Firmware");
+            if (Directory.Exists(firmwarePath))
             {
-                foreach (var directory in Directory.EnumerateDirectories(extractTo))
+                foreach (var directory in Directory.EnumerateDirectories(firmwarePath))
                 {
                     Console.WriteLine("Deleting directory : " + directory);
                     Directory.Delete(directory,true);
