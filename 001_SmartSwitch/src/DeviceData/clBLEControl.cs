@@ -155,7 +155,7 @@ namespace Smart_Switch
 
         private void ButtonsEdited(bool symbol)
         {
-            if (OWNER == -1)
+            if (OWNER == (int)myGlobals.EDataSource.DATA_SOURCE_NA)
             {
                 pendingButtons = true;
                 pendingSymbols |= symbol;

@@ -61,7 +61,7 @@ namespace Smart_Switch
             {
                 for (int k = 0; k < Math.Min(COUNT, value?.Length ?? 0); k++)
                 {
-                    if (data[k] != value[k] && OWNER == -1)
+                    if (data[k] != value[k] && OWNER == (int)myGlobals.EDataSource.DATA_SOURCE_NA)
                     {
                         pendingInputs = true;
                         pendingMasks |= k < 3 && id == 1;

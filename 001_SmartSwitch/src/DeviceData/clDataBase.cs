@@ -24,7 +24,7 @@ namespace Smart_Switch
         /// -1 (myGlobals.EDataSource.DATA_SOURCE_NA): a write comes from the user;
         /// any other value: from the device, a profile or the program, and is not flagged.
         /// </summary>
-        public int OWNER { get; set; } = -1;
+        public int OWNER { get; set; } = (int)myGlobals.EDataSource.DATA_SOURCE_NA;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -53,7 +53,7 @@ namespace Smart_Switch
         /// </summary>
         protected bool UserEdit()
         {
-            if (OWNER != -1)
+            if (OWNER != (int)myGlobals.EDataSource.DATA_SOURCE_NA)
             {
                 return false;
             }

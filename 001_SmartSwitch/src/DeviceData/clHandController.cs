@@ -200,7 +200,7 @@ namespace Smart_Switch
                 return false;
             }
             store[index] = value;
-            if (OWNER == -1)
+            if (OWNER == (int)myGlobals.EDataSource.DATA_SOURCE_NA)
             {
                 pendingGeneral |= index < SIZE;
                 pendingExt |= index >= SIZE;
