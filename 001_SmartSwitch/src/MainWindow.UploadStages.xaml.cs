@@ -64,7 +64,7 @@ namespace Smart_Switch
         private struct fwInfo
         {
             [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 8)]
-            public byte[] YamaNeko;          // Address at which SmartSwitch starts
+            public byte[] startAddress;          // Address at which SmartSwitch starts
             [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 21)]
             public byte[] firmwareName;      // Name of RL_DevID, NULL terminated (utilizes addition 1B for NULL) 
             public char buildType;            // Build type - R - official release, P - pre-release, D - charDevelopment

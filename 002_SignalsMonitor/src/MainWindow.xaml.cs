@@ -72,7 +72,7 @@ namespace SignalsMonitor
         struct fwInfo
         {
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-            public byte[] YamaNeko;
+            public byte[] startAddress;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 21)]
             public byte[] firmwareName;
             public char buildType;
