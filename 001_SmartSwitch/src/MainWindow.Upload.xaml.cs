@@ -105,8 +105,8 @@ namespace Smart_Switch
 
             try
             {
-                int devID = HW_DEV_NAMES.IndexOf(HW_DEV_NAMES.Where(dev => dev.devID == DEVICE_PROPERTIES.HW_FAMILY_ID).FirstOrDefault());
-                DEVICE_PROPERTIES.DEV_NAME = HW_DEV_NAMES[devID].devName;
+                int index = HW_DEV_NAMES.IndexOf(HW_DEV_NAMES.Where(dev => dev.devID == DEVICE_PROPERTIES.HW_FAMILY_ID).FirstOrDefault());
+                DEVICE_PROPERTIES.DEV_NAME = HW_DEV_NAMES[index].devName;
             }
             catch { }
 

@@ -28,10 +28,10 @@ namespace Smart_Switch
                 byte[] ddata = new byte[_repSize];  
 
                 uploadController.SetProgress(UpStatus.Stage);
-                string msgContent10 = (string)TryFindResource("msgContent17a");
-                msgContent10 += Environment.NewLine + Environment.NewLine + (string)TryFindResource(string.Format("uploadStage{0}", UpStatus.Stage));
-                msgContent10 += uploadErrorStages;
-                uploadController.SetMessage(msgContent10);
+                string message = (string)TryFindResource("msgContent17a");
+                message += Environment.NewLine + Environment.NewLine + (string)TryFindResource(string.Format("uploadStage{0}", UpStatus.Stage));
+                message += uploadErrorStages;
+                uploadController.SetMessage(message);
 
                 // Check for endless loop.
                 UpStatus.Attempts = UpStatus.Attempts + 1;
@@ -142,15 +142,15 @@ namespace Smart_Switch
                         if (TEMPCONTROL_DATA != null)
                         {
                             ddata[19] = TEMPCONTROL_DATA.TEMP_SETTING_BYTES[0];
-                            byte[] bytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MIN_TEMP[0]);
-                            byte[] bytes1 = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MAX_TEMP[0]);
+                            byte[] minTempBytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MIN_TEMP[0]);
+                            byte[] maxTempBytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MAX_TEMP[0]);
                             if (!BitConverter.IsLittleEndian)
                             {
-                                Array.Reverse(bytes);
-                                Array.Reverse(bytes1);
+                                Array.Reverse(minTempBytes);
+                                Array.Reverse(maxTempBytes);
                             }
-                            Array.Copy(bytes, 0, ddata, 20, 2);
-                            Array.Copy(bytes1, 0, ddata, 22, 2);
+                            Array.Copy(minTempBytes, 0, ddata, 20, 2);
+                            Array.Copy(maxTempBytes, 0, ddata, 22, 2);
                             TEMPCONTROL_DATA.IS_VALUE_CHANGED = false;
                         }
 
@@ -238,15 +238,15 @@ namespace Smart_Switch
                                 ddata[22] = TEMPCONTROL_DATA.TEMP_SETTING_BYTES[i + 1];
                                 // Min Temp 23-24     
                                 // Max Temp 25-26     
-                                byte[] bytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MIN_TEMP[i + 1]);
-                                byte[] bytes1 = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MAX_TEMP[i + 1]);
+                                byte[] minTempBytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MIN_TEMP[i + 1]);
+                                byte[] maxTempBytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MAX_TEMP[i + 1]);
                                 if (!BitConverter.IsLittleEndian)
                                 {
-                                    Array.Reverse(bytes);
-                                    Array.Reverse(bytes1);
+                                    Array.Reverse(minTempBytes);
+                                    Array.Reverse(maxTempBytes);
                                 }
-                                Array.Copy(bytes, 0, ddata, 23, 2);
-                                Array.Copy(bytes1, 0, ddata, 25, 2);
+                                Array.Copy(minTempBytes, 0, ddata, 23, 2);
+                                Array.Copy(maxTempBytes, 0, ddata, 25, 2);
 
                                 ddata[27] = VOLTCONTROL_DATA.VOLT_SETTING_BYTES[i + 1];
                                 ddata[28] = VOLTCONTROL_DATA.VOLTAGE_DATA_BYTES[i + 1];
@@ -728,15 +728,15 @@ namespace Smart_Switch
                                 ddata[24] = TEMPCONTROL_DATA.TEMP_SETTING_BYTES[i + 9];
                                 // Min Temp 25-26     
                                 // Max Temp 27-28     
-                                byte[] bytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MIN_TEMP[i + 9]);
-                                byte[] bytes1 = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MAX_TEMP[i + 9]);
+                                byte[] minTempBytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MIN_TEMP[i + 9]);
+                                byte[] maxTempBytes = BitConverter.GetBytes(TEMPCONTROL_DATA.DEV_MAX_TEMP[i + 9]);
                                 if (!BitConverter.IsLittleEndian)
                                 {
-                                    Array.Reverse(bytes);
-                                    Array.Reverse(bytes1);
+                                    Array.Reverse(minTempBytes);
+                                    Array.Reverse(maxTempBytes);
                                 }
-                                Array.Copy(bytes, 0, ddata, 25, 2);
-                                Array.Copy(bytes1, 0, ddata, 27, 2);
+                                Array.Copy(minTempBytes, 0, ddata, 25, 2);
+                                Array.Copy(maxTempBytes, 0, ddata, 27, 2);
 
                                 ddata[29] = VOLTCONTROL_DATA.VOLT_SETTING_BYTES[i + 9];
                                 ddata[30] = VOLTCONTROL_DATA.VOLTAGE_DATA_BYTES[i + 18];
