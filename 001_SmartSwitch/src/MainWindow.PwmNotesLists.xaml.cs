@@ -8,6 +8,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using static SignalsMonitor.clStandardLists;
 using Smart_Switch.UserControls;
@@ -340,7 +341,7 @@ namespace Smart_Switch
                     profileController.Maximum = 20;
                     try
                     {
-                        await TaskEx.Delay(1000);
+                        await Task.Delay(1000);
                         profileController.SetProgress(1);
                         try
                         {
@@ -350,14 +351,14 @@ namespace Smart_Switch
                             value = this.userNotesFile.GetValue("notes", "0:0", "");
                             this.eProfile.SetValue("notes", "0:0", value);
                             profileController.SetProgress(2);
-                            await TaskEx.Delay(500);
+                            await Task.Delay(500);
                             // peripherals
                             for (int i = 0; i < tcPeripheralsContent.Items.Count; i++)
                             {
                                 value = this.userNotesFile.GetValue("notes", $"1:{i}", "");
                                 this.eProfile.SetValue("notes", $"1:{i}", value);
                                 profileController.SetProgress(3 + i);
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                             }
                             // advanced
                             for (int i = 0; i < tcAdvancedContent.Items.Count; i++)
@@ -365,7 +366,7 @@ namespace Smart_Switch
                                 value = this.userNotesFile.GetValue("notes", $"2:{i}", "");
                                 this.eProfile.SetValue("notes", $"2:{i}", value);
                                 profileController.SetProgress(11 + i);
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                             }
                         }
                         catch
@@ -373,7 +374,7 @@ namespace Smart_Switch
                             throw;
                         }
                         profileController.SetProgress(profileController.Maximum);
-                        await TaskEx.Delay(500);
+                        await Task.Delay(500);
                         await profileController.CloseAsync();
                         this.profileController = null;
 

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using SmartSwitch.Profile;
@@ -94,11 +95,11 @@ namespace Smart_Switch
                 OpStatus.ERROR = false;
                 if (waitLong)
                 {
-                    await TaskEx.Delay(4000);
+                    await Task.Delay(4000);
                 }
                 else
                 {
-                    await TaskEx.Delay(1000);
+                    await Task.Delay(1000);
                 }
                 syncTimer = new DispatcherTimer();
                 syncTimer.Interval = TimeSpan.FromMilliseconds(50);

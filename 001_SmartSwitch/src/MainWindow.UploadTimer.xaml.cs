@@ -4,6 +4,7 @@ using System.IO.Ports;
 using MahApps.Metro.Controls;
 using System.Windows;
 using System.Windows.Controls;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using MahApps.Metro.Controls.Dialogs;
 using System.Security;
@@ -877,7 +878,7 @@ namespace Smart_Switch
                             if (closeAfterProcessing)
                             {
                                 uploadController.SetMessage(string.Format("{0}", TryFindResource("textShuttingDownNow")));
-                                await TaskEx.Delay(2000);
+                                await Task.Delay(2000);
                             }
 
                             await uploadController.CloseAsync();

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using Microsoft.Win32;
 using System.Resources;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using MahApps.Metro.Controls.Dialogs;
@@ -108,13 +109,13 @@ namespace Smart_Switch
 
                             try
                             {
-                                await TaskEx.Delay(1000);
+                                await Task.Delay(1000);
                                 profileController.SetProgress(1);
                                 if (eProfile.HasEntry("Elcentral_Profile", "UNIT_ID"))
                                 {
                                     STATUS_DATA.UNIT_FRIENDLY_NAME = eProfile.GetValue("Elcentral_Profile", "UNIT_ID", STATUS_DATA.UNIT_FRIENDLY_NAME);
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(2);
                                 if (eProfile.HasSection("Restart_Data"))
                                 {
@@ -122,7 +123,7 @@ namespace Smart_Switch
                                     STATUS_DATA.RESTART_CLICKS = (byte)eProfile.GetValue("Restart_Data", "CLICKS", STATUS_DATA.RESTART_CLICKS);
                                     STATUS_DATA.RESTART_DURATION = (byte)eProfile.GetValue("Restart_Data", "DURATION", STATUS_DATA.RESTART_DURATION);
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(3);
                                 if (eProfile.HasSection("Global_V_Limit"))
                                 {
@@ -141,7 +142,7 @@ namespace Smart_Switch
                                     }
                                     catch { }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(4);
                                 if (eProfile.HasSection("HAND_CTRL") && HCONTROL_DATA != null)
                                 {
@@ -164,7 +165,7 @@ namespace Smart_Switch
                                     }
 
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(5);
                                 if (eProfile.HasSection("BLE_CTRL") && BCONTROL_DATA != null)
                                 {
@@ -182,7 +183,7 @@ namespace Smart_Switch
                                         BCONTROL_DATA.BT_BUTTONS_COLOR[i] = (byte)eProfile.GetValue("BLE_CTRL", String.Format("B{0}_COLOR", i + 1), 0);
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(6);
                                 for (int i = 0; i < CANBUS_IU_DATA.Length; i++)
                                 {
@@ -197,7 +198,7 @@ namespace Smart_Switch
                                         CANBUS_IU_DATA[i].TRICKLE_DOWN = true;
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(7);
                                 for (int p = 0; p < SWITCH_PANEL_DATA.Length; p++)
                                 {
@@ -228,7 +229,7 @@ namespace Smart_Switch
                                         update_HC_button_list_on_childs();
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(8);
                                 for (int i = 0; i <= 7; i++)
                                 {
@@ -323,10 +324,10 @@ namespace Smart_Switch
                                         OUTPUTS_DATA[i].IS_EXT_VALUE_CHANGED = true;
                                         OUTPUTS_DATA[i].IS_EXT2_VALUE_CHANGED = true;
                                         OUTPUTS_DATA[i].OWNER = -1;
-                                        await TaskEx.Delay(10);
+                                        await Task.Delay(10);
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(9);
                                 if (eProfile.HasSection("PWR_MANAGEMENT"))
                                 {
@@ -337,7 +338,7 @@ namespace Smart_Switch
                                     }
                                     PWRCONTROL_DATA.PM_DATA_BYTES = bytes;
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(10);
                                 if (eProfile.HasSection("TEMP_MANAGEMENT"))
                                 {
@@ -360,7 +361,7 @@ namespace Smart_Switch
                                             TEMPCONTROL_DATA.SET_PARAMETERS(i, tempValues[i + 9], tempValues[i + 21], settingBytes[i]);
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(11);
                                 if (eProfile.HasSection("VOLT_MANAGEMENT"))
                                 {
@@ -386,7 +387,7 @@ namespace Smart_Switch
                                         }
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(12);
                                 if (INPUTSCONTROL_DATA!= null)
                                 {
@@ -400,7 +401,7 @@ namespace Smart_Switch
                                     INPUTSCONTROL_DATA.OWNER = -1;
                                     INPUTSCONTROL_DATA.IS_VALUE_CHANGED = true;
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(13);
                                 for (int i = 0; i < VOUTPUTS_DATA.Length; i++)
                                 {
@@ -437,7 +438,7 @@ namespace Smart_Switch
 
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(14);
                                 if (eProfile.HasSection("COM_MANAGEMENT"))
                                 {
@@ -460,7 +461,7 @@ namespace Smart_Switch
                                     }
                                     COMCONTROL_DATA.INPUTS_BANK_DATA_PART2 = bytes;
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(15);
                                 for (int i = 0; i < MCONTROL_DATA.Length; i++)
                                 {
@@ -503,7 +504,7 @@ namespace Smart_Switch
 
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(16);
                                 if (SENSOR_MODULE_DATA !=null)
                                 {
@@ -542,7 +543,7 @@ namespace Smart_Switch
                                 }
 
                                 profileController.SetProgress(profileController.Maximum);
-                                await TaskEx.Delay(1000);
+                                await Task.Delay(1000);
                                 await profileController.CloseAsync();
                                 profileController = null;
 
@@ -587,13 +588,13 @@ namespace Smart_Switch
 
                             try
                             {
-                                await TaskEx.Delay(1000);
+                                await Task.Delay(1000);
                                 profileController.SetProgress(1);
                                 if (eProfile.HasEntry("Elcentral_Profile", "UnitID"))
                                 {
                                     STATUS_DATA.UNIT_FRIENDLY_NAME = eProfile.GetValue("Elcentral_Profile", "UnitID", STATUS_DATA.UNIT_FRIENDLY_NAME);
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(2);
                                 if (eProfile.HasSection("Restart_Data"))
                                 {
@@ -601,7 +602,7 @@ namespace Smart_Switch
                                     STATUS_DATA.RESTART_CLICKS = (byte)eProfile.GetValue("Restart_Data", "Clicks", STATUS_DATA.RESTART_CLICKS);
                                     STATUS_DATA.RESTART_DURATION = (byte)eProfile.GetValue("Restart_Data", "Time", STATUS_DATA.RESTART_DURATION);
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(3);
                                 if (eProfile.HasSection("Global_V_Limit"))
                                 {
@@ -620,7 +621,7 @@ namespace Smart_Switch
                                     }
                                     catch { }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(4);
                                 for (int i = 0; i <= 7; i++)
                                 {
@@ -653,9 +654,9 @@ namespace Smart_Switch
                                         OUTPUTS_DATA[i].EXTENDED_DATA_HC[2] = (byte)eProfile.GetValue(String.Format("U{0}", OUTPUTS_DATA[i].OUTPUT_ID), "HC_BTN_3", 0);
                                     }
                                 }
-                                await TaskEx.Delay(100);
+                                await Task.Delay(100);
                                 profileController.SetProgress(profileController.Maximum);
-                                await TaskEx.Delay(1000);
+                                await Task.Delay(1000);
                                 await profileController.CloseAsync();
                                 profileController = null;
 
